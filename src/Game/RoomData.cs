@@ -1,0 +1,74 @@
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Deathrun.Game
+{
+    public class RoomData : MonoBehaviour
+    {
+        public UnityEvent<int, int> onPointsUpdated = new UnityEvent<int, int>();
+
+        private int _pointsBuilder;
+        private int _pointsRunner;
+    
+        public int PointsBuilder
+        {
+            get => _pointsBuilder;
+            set
+            {
+                if (PhotonNetwork.IsMasterClient)
+                    UpdatePointsInRoom(value, _pointsRunner);
+            }
+        }
+
+        public int PointsRunner
+        {
+            get => _pointsRunner;
+            set
+            {
+                if (PhotonNetwork.IsMasterClient)
+                    UpdatePointsInRoom(_pointsBuilder, value);
+            }
+        }
+
+        private void UpdatePointsInRoom(int pointsBuilder, int pointsRunner)
+        {
+            object[] tradeOffer = new object[]
+            {
+                pointsBuilder,
+                pointsRunner
+            };
+            GetComponent<PhotonView>().RPC("NetworkUpdatePoints", RpcTarget.All, tradeOffer);
+        }
+    
+        [PunRPC]
+        private void NetworkUpdatePoints(int pointsBuilder, int pointsRunner)
+        {
+            _pointsBuilder = pointsBuilder;
+            _pointsRunner = pointsRunner;
+            onPointsUpdated.Invoke(pointsBuilder, pointsRunner);
+        }
+    
+        private void Start()
+        {
+            GameManager.Instance.onStateChanged.AddListener((oldState, newState) =>
+            {
+                switch (newState)
+                {
+                    case GameState.BuilderWon:
+                        PointsBuilder++;
+                        break;
+                    case GameState.RunnerWon:
+                        PointsRunner++;
+                        break;
+                }
+            });
+            PhotonNetwork.AddCallbackTarget(this);
+        }
+        
+        private void OnDestroy()
+        {
+            onPointsUpdated.RemoveAllListeners();
+        }
+    }
+}
