@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Deathrun.Buildings;
 using UnityEngine;
 
 namespace Deathrun.MapGrid

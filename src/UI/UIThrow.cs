@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Deathrun.Data;
 using UnityEngine;
 using UnityEngine.UI;
 
