@@ -1,0 +1,63 @@
+// Stand-in for UnityEngine's ParticleSystem (play state and the module values the scripts read and write; nothing is simulated), written for this project's scripts.
+namespace UnityEngine
+{
+    public class ParticleSystem : Component
+    {
+        public bool playOnAwake = true;
+        [SerializeField] internal MinMaxGradient StartColor = Color.white;
+        [SerializeField] internal MinMaxCurve StartSpeed = 5;
+        [SerializeField] internal MinMaxCurve RateOverTime = 10;
+        [System.NonSerialized] private bool? _playing;
+        [System.NonSerialized] private bool _paused;
+
+        public bool isPlaying => (_playing ?? playOnAwake) && !_paused;
+        public bool isPaused => _paused;
+        public MainModule main => new MainModule(this);
+        public EmissionModule emission => new EmissionModule(this);
+
+        public float emissionRate { get => RateOverTime.constant; set => RateOverTime = value; }
+
+        public void Play(bool withChildren = true) => ForAll(withChildren, p => { p._playing = true; p._paused = false; });
+        public void Stop(bool withChildren = true) => ForAll(withChildren, p => { p._playing = false; p._paused = false; });
+        public void Pause(bool withChildren = true) => ForAll(withChildren, p => p._paused = true);
+
+        private void ForAll(bool withChildren, System.Action<ParticleSystem> action)
+        {
+            foreach (ParticleSystem p in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
+            {
+                action(p);
+            }
+        }
+
+        public struct MainModule
+        {
+            private readonly ParticleSystem _system;
+            internal MainModule(ParticleSystem system) { _system = system; }
+            public MinMaxGradient startColor { get => _system.StartColor; set => _system.StartColor = value; }
+            public MinMaxCurve startSpeed { get => _system.StartSpeed; set => _system.StartSpeed = value; }
+        }
+
+        public struct EmissionModule
+        {
+            private readonly ParticleSystem _system;
+            internal EmissionModule(ParticleSystem system) { _system = system; }
+            public MinMaxCurve rateOverTime { get => _system.RateOverTime; set => _system.RateOverTime = value; }
+        }
+
+        [System.Serializable]
+        public struct MinMaxCurve
+        {
+            public float constant;
+            public MinMaxCurve(float constant) { this.constant = constant; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
+        [System.Serializable]
+        public struct MinMaxGradient
+        {
+            public Color color;
+            public MinMaxGradient(Color color) { this.color = color; }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+        }
+    }
+}
