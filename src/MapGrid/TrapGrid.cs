@@ -182,7 +182,7 @@ namespace Deathrun.MapGrid
                         _rotation--;
                     if(val.y > 0 || val.x > 0)
                         _rotation++;
-                    _previewRenderer.Rotation = _rotation;
+                    _previewRenderer.Rotation = Rotation;
                 };
             
                 _playerControls.BuilderControl.Abort.performed += context => {
