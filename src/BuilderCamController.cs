@@ -1,0 +1,73 @@
+using Cinemachine;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace Deathrun
+{
+    /// <summary>
+    /// The builder's camera in the level. It moves along the course (world z from trackStart to
+    /// trackEnd) while the builder holds the scroll input, and reports where it is as 0..1.
+    /// </summary>
+    public class BuilderCamController : MonoBehaviour
+    {
+        public CinemachineVirtualCamera builderCam;
+        public float trackStart = 0f;
+        public float trackEnd = 100f;
+        public float scrollSpeed = 20f;
+        public float currentTrackPos;
+
+        private float _scrollDirection;
+        private PlayerControls _playerControls;
+
+        private void Awake()
+        {
+            // Registered in Awake: the players set this camera's priority when the level has
+            // loaded, before any Start.
+            GameManager.Instance.builderCam = gameObject;
+            currentTrackPos = Mathf.InverseLerp(trackStart, trackEnd, transform.position.z);
+        }
+
+        private void Start()
+        {
+            _playerControls = GameManager.Instance.InputManager.PlayerControls;
+            _playerControls.BuilderControl.Scroll.performed += OnScroll;
+            _playerControls.BuilderControl.Scroll.canceled += OnScrollReleased;
+        }
+
+        private void OnDestroy()
+        {
+            if (_playerControls == null)
+                return;
+            _playerControls.BuilderControl.Scroll.performed -= OnScroll;
+            _playerControls.BuilderControl.Scroll.canceled -= OnScrollReleased;
+        }
+
+        private void OnScroll(InputAction.CallbackContext context)
+        {
+            // The builder's map is enabled for everyone in the level, so only a builder scrolls.
+            if (GameManager.Instance.activePlayer && GameManager.Instance.activePlayer.IsBuilder)
+                SetScrollDirection(context.ReadValue<float>());
+        }
+
+        private void OnScrollReleased(InputAction.CallbackContext context)
+        {
+            SetScrollDirection(0);
+        }
+
+        public void SetScrollDirection(float direction)
+        {
+            _scrollDirection = direction;
+        }
+
+        private void Update()
+        {
+            if (_scrollDirection == 0)
+                return;
+
+            var position = transform.position;
+            position.z = Mathf.Clamp(position.z + _scrollDirection * scrollSpeed * Time.deltaTime, trackStart, trackEnd);
+            transform.position = position;
+            currentTrackPos = Mathf.InverseLerp(trackStart, trackEnd, position.z);
+        }
+    }
+}
