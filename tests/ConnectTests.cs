@@ -1,0 +1,22 @@
+using Xunit;
+using static Game;
+
+public class ConnectTests
+{
+    // Job 1: the menu connects and fades in; without a server the retry button shows, and a retry
+    // after the server is up connects.
+    [Fact]
+    public void ConnectsOrOffersRetry()
+    {
+        Start();
+        Assert.True(Printed("[text] ConnectionText: Verbindet mit Servern..."));
+        Until(() => Get<UnityEngine.CanvasGroup>() != null && Find("QuickPlay"));
+
+        Start(server: false);
+        Until(() => Printed("[text] ConnectionText: Server nicht erreichbar"));
+        Assert.NotNull(Find("Retry"));
+        System.Environment.SetEnvironmentVariable("PHOTON_PORT", Port.ToString());
+        Do("click Retry");
+        Until(() => Printed("[text] ConnectionText: VERBUNDEN"));
+    }
+}
