@@ -63,6 +63,7 @@ namespace Deathrun.Network
 
         public override void OnDisable()
         {
+            base.OnDisable();
             // A rejected duplicate still gets OnDisable when it is destroyed. Without this guard
             // it would disconnect the live session.
             if (!GameManager.Instance.NetworkManager.Equals(this))
