@@ -123,6 +123,8 @@ namespace UnityEngine.InputSystem
             }
         }
 
+        internal bool Reads(string path) => Bindings.Exists(b => b.Path == path || b.Parts.ContainsValue(path));
+
         private void Fire(Action<CallbackContext> handlers) => handlers?.Invoke(new CallbackContext(this, _value));
 
         // A button counts as pressed from half way; values count when not zero.

@@ -55,7 +55,8 @@ namespace UnityEngine.InputSystem
             return path == Position || path == Delta || path == Wheel ? (object)v : v.x;
         }
 
-        // Callbacks run at once, on the host's thread, for every enabled action whose value changed.
+        // Callbacks run at once, on the host's thread, for every enabled action bound to this control
+        // whose value changed (an action re-enabled while its control is held waits for its next change).
         private static void Set(string path, Vector2 value)
         {
             if (Control(path).Equals(value))
@@ -65,7 +66,7 @@ namespace UnityEngine.InputSystem
             _controls[path] = value;
             foreach (InputAction action in Enabled.ToArray())
             {
-                if (action.enabled)
+                if (action.enabled && action.Reads(path))
                 {
                     action.Update();
                 }
