@@ -1,0 +1,182 @@
+using Deathrun;
+using Deathrun.Data;
+using Deathrun.MapGrid;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static Game;
+
+public class MenuUiTests
+{
+    // Job 18: the menu key opens the pause menu and closes it; the hamburger and exit only in the
+    // menu scene, leave in the lobby; the open menu freezes the runner until it closes; exit quits.
+    [Fact]
+    public void PauseMenuOpensClosesAndPausesTheRunner()
+    {
+        Start();
+        Assert.NotNull(Find("Hamburger"));
+        Steps.Key("escape");
+        Assert.True(Find("MainPanel") && Find("Exit") && !Find("Leave") && !Find("Hamburger"));
+        Steps.Key("escape");
+        Assert.True(!Find("MenuContainer") && Find("Hamburger"));
+
+        Lobby();
+        var runner = Get<PlayerManager>().transform;
+        Assert.Null(Find("Hamburger"));
+        Steps.Key("escape");
+        Assert.True(Find("Leave") && !Find("Exit"));
+        Do("press <Keyboard>/w");
+        Frames(10);
+        Do("release <Keyboard>/w");
+        Assert.Equal(0f, runner.position.z, 2);
+        Steps.Key("escape");
+        Assert.Null(Find("MenuContainer"));
+        Do("press <Keyboard>/w");
+        Frames(10);
+        Do("release <Keyboard>/w");
+        Assert.True(runner.position.z > 0.3f);
+
+        Start();
+        Do("click Hamburger");
+        Do("click Exit");
+        Assert.True(EngineHost.QuitRequested);
+    }
+
+    // Settings, credits and how-to-play step back to the main panel by their back button and by
+    // the menu key; the menu key closes the main panel.
+    [Fact]
+    public void SubmenusStepBackToMain()
+    {
+        Start();
+        Do("click Hamburger");
+        foreach (var (button, panel) in new[] { ("Settings", "SettingsPanel"), ("Credits", "CreditsPanel"), ("HowToPlay", "HowToPlayPanel") })
+        {
+            Do("click " + button);
+            Assert.True(Find(panel) && !Find("MainPanel"), panel);
+            Do("click Back");
+            Assert.True(Find("MainPanel") && !Find(panel), panel);
+            Do("click " + button);
+            Steps.Key("escape");
+            Assert.True(Find("MainPanel") && !Find(panel), panel);
+        }
+
+        Steps.Key("escape");
+        Assert.True(!Find("MenuContainer") && Find("Hamburger"));
+        Assert.False(PrintedStart("[error]"));
+    }
+
+    // Job 19: the volume sliders set the mixer in decibels, quality and fullscreen apply, a
+    // rebinding row waits for input.
+    [Fact]
+    public void SettingsApply()
+    {
+        Start();
+        Do("click Hamburger");
+        Do("click Settings");
+        Frames(1);
+        Do("set MasterVolume 0.1");
+        Do("set MusicVolume 0.01");
+        Do("set SoundVolume 0.5");
+        Assets.Mixer.GetFloat("Master", out var master);
+        Assets.Mixer.GetFloat("Music", out var music);
+        Assets.Mixer.GetFloat("SFX", out var sfx);
+        Assert.Equal(-20f, master, 3);
+        Assert.Equal(-40f, music, 3);
+        Assert.Equal(-6.0206f, sfx, 3);
+        Do("set Quality 0");
+        Assert.Equal(0, QualitySettings.GetQualityLevel());
+        Do("set Fullscreen false");
+        Assert.False(Screen.fullScreen);
+        Do("click RebindJUMP");
+        Assert.Equal("WARTE AUF EINGABE", Text("RebindJUMPKey"));
+    }
+
+    // Job 20: a free cursor in the menu and lobby, hidden and locked for the runner; the hover
+    // image, slide and bold over an interactable button, a greyed button without them.
+    [Fact]
+    public void CursorAndButtonHover()
+    {
+        Start();
+        Frames(1);
+        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
+        Assert.Equal("cursorIdle", Cursor.texture.name);
+        Do("hover QuickPlay");
+        Frames(20);
+        Assert.Equal("cursorActive", Cursor.texture.name);
+        Assert.Equal(0f, Find("QuickPlayBackground").transform.localPosition.x, 2);
+        Assert.Equal(FontStyles.Bold | FontStyles.UpperCase, Find("QuickPlayText").GetComponent<TMP_Text>().fontStyle);
+        Do("hover SwitchBackground");
+        Frames(20);
+        Assert.Equal("cursorIdle", Cursor.texture.name);
+        Assert.Equal(-200f, Find("QuickPlayBackground").transform.localPosition.x, 2);
+        Assert.Equal(FontStyles.UpperCase, Find("QuickPlayText").GetComponent<TMP_Text>().fontStyle);
+
+        Do("click Private");
+        var rest = Find("JoinBackground").transform.localPosition.x;
+        Do("hover Join");
+        Frames(20);
+        Assert.Equal(0.3f, Find("JoinText").GetComponent<TMP_Text>().color.a, 2);
+        Assert.Equal("cursorIdle", Cursor.texture.name);
+        Assert.Equal(rest, Find("JoinBackground").transform.localPosition.x);
+
+        Lobby();
+        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
+        Steps.ToLevel();
+        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
+    }
+
+    // In the level the pause menu frees the cursor and pauses the role's input, and closing it
+    // restores both by role: the runner locked again, the builder free, its scroll stopped and its
+    // interaction blocked while open; a spectator's cursor is locked.
+    [Fact]
+    public void LevelPauseAndCursorByRole()
+    {
+        Lobby();
+        Steps.ToLevel();
+        var player = GameManager.Instance.activePlayer;
+        Steps.Key("escape");
+        Frames(1);
+        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
+        Assert.True(player.GetComponentInChildren<PlayerManager>().stopMovement);
+        Steps.Key("escape");
+        Frames(1);
+        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
+        Assert.False(player.GetComponentInChildren<PlayerManager>().stopMovement);
+
+        player.SetRole(PlayerType.Builder);
+        Frames(2);
+        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
+        var cam = GameManager.Instance.builderCam.transform;
+        var grid = Get<TrapGrid>();
+        Do("press <Keyboard>/d");
+        Frames(5);
+        var z = cam.position.z;
+        Assert.True(z > 50);
+        Steps.Key("escape");
+        Frames(5);
+        Assert.Equal(z, cam.position.z, 2);
+        Assert.False(grid.canInteract);
+        Do("release <Keyboard>/d");
+        Steps.Key("escape");
+        Frames(1);
+        Assert.True(grid.canInteract);
+        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
+        Do("press <Keyboard>/d");
+        Frames(5);
+        Do("release <Keyboard>/d");
+        Assert.True(cam.position.z > z + 1);
+
+        player.SetRole(PlayerType.Runner);
+        Frames(2);
+        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
+        player.SetRole(PlayerType.Spectator);
+        Steps.Key("escape");
+        Frames(1);
+        Assert.True(Cursor.visible);
+        Steps.Key("escape");
+        Frames(1);
+        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
+    }
+}

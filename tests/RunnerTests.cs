@@ -1,0 +1,103 @@
+using System;
+using Cinemachine;
+using Deathrun;
+using UnityEngine;
+using Xunit;
+using static Game;
+
+// Steps these tests share: a key tap and the way from the lobby into Level1.
+public static class Steps
+{
+    public static void Key(string key)
+    {
+        Do("press <Keyboard>/" + key);
+        Do("release <Keyboard>/" + key);
+    }
+
+    // From a lobby of this client alone: onto the first pad, the countdown, then the level loaded
+    // (this client the runner, build time running).
+    public static void ToLevel()
+    {
+        Do("press <Keyboard>/w");
+        Until(() => Printed("[text] ReadyCount: 1/1"));
+        Do("release <Keyboard>/w");
+        Until(() => Scene == "Level1" && Find("UIRunner"));
+        Frames(5);
+    }
+}
+
+public class RunnerTests
+{
+    // Job 13: WASD relative to the camera, sprint and sneak, wave with the happy face, the jetpack
+    // draining fuel in the air and refilling on the ground with its bar, faster falling, the
+    // animator values and the movement sound's pitch.
+    [Fact]
+    public void RunnerRunsFliesAndWaves()
+    {
+        Lobby();
+        Steps.ToLevel();
+        var runner = Get<PlayerLocomotion>();
+        var body = runner.GetComponent<Rigidbody>();
+        var animator = runner.GetComponent<Animator>();
+        var faces = runner.GetComponent<Faces>();
+        var fuelUi = Find("Fuel").GetComponent<CanvasGroup>();
+        var bar = (RectTransform) Find("FuelBar").transform;
+
+        // The camera orbits to look along +x: forward (W) is +x now, right (D) is -z.
+        GameManager.Instance.activePlayer.GetComponentInChildren<CinemachineFreeLook>().m_XAxis.Value = 90;
+        Frames(1);
+        Do("press <Keyboard>/w");
+        Frames(20);
+        Assert.True(body.velocity.x > 4 && Math.Abs(body.velocity.z) < 0.1f, "W: " + body.velocity);
+        Assert.InRange(runner.transform.eulerAngles.y, 85, 95);
+        Assert.True(animator.GetFloat("Vertical") > 0.9f);
+        Assert.InRange(runner.movementBase.pitch, 1.15f, 1.3f);
+        Do("release <Keyboard>/w");
+        Do("press <Keyboard>/d");
+        Frames(20);
+        Assert.True(body.velocity.z < -4 && Math.Abs(body.velocity.x) < 0.5f, "D: " + body.velocity);
+        Do("release <Keyboard>/d");
+
+        Do("press <Keyboard>/leftShift");
+        Do("press <Keyboard>/leftCtrl");
+        Do("press <Keyboard>/f");
+        Frames(2);
+        Assert.True(runner.isSprinting && runner.isSneaking && animator.GetBool("isWaving"));
+        Assert.Equal(Faces.FaceType.Happy, faces.ActiveFace);
+        Assert.Equal("FaceHappy", faces.faceRenderer.materials[1].mainTexture.name);
+        Do("release <Keyboard>/leftShift");
+        Do("release <Keyboard>/leftCtrl");
+        Do("release <Keyboard>/f");
+        Frames(30);
+        Assert.False(runner.isSprinting || runner.isSneaking || animator.GetBool("isWaving"));
+        Assert.Equal(Faces.FaceType.Neutral, faces.ActiveFace);
+        Assert.Equal(0f, fuelUi.alpha);
+
+        Do("press <Keyboard>/space");
+        Frames(5);
+        Assert.True(animator.GetBool("isJumping") && body.velocity.y > 0);
+        Assert.InRange(runner.currentFuel, 0.09f, 0.11f);
+        Frames(10);
+        Assert.Equal(1f, fuelUi.alpha);
+        Assert.True(runner.movementBase.pitch > 1.3f);
+        Assert.True(runner.currentFuel <= 0);
+        Assert.Equal(434f, bar.sizeDelta.y);
+        Do("release <Keyboard>/space");
+        Until(() => !runner.isGrounded);
+        var fuel = runner.currentFuel;
+        Until(() => body.velocity.y < 0);
+        var before = body.velocity.y;
+        Frames(1);
+        Assert.Equal(before - 1.5f * 9.81f * 0.02f, body.velocity.y, 3);
+        Assert.Equal(fuel, runner.currentFuel);
+        Until(() => runner.isGrounded);
+        Frames(10);
+        Assert.True(runner.currentFuel > fuel);
+        Assert.InRange(bar.sizeDelta.y, 434.5f, 13918);
+        Until(() => runner.currentFuel >= runner.maxFuel);
+        Assert.Equal(1f, fuelUi.alpha);
+        Frames(70);
+        Assert.Equal(0f, fuelUi.alpha);
+        Assert.False(PrintedStart("[error]"));
+    }
+}
