@@ -158,11 +158,12 @@ public static class LevelScene
         var macGuffin = go.AddComponent<MacGuffinBehaviour>();
         view.ObservedComponents.Add(macGuffin);
         view.ObservedComponents.Add(transformView);
+        // Full health shows the first model, the lowest band the last.
         var models = new[]
         {
-            TrapPrefabs.Model(go, "MacGuffinCracked", "MacGuffin").gameObject,
+            TrapPrefabs.Model(go, "MacGuffinIntact", "MacGuffin").gameObject,
             TrapPrefabs.Model(go, "MacGuffinDented", "MacGuffin").gameObject,
-            TrapPrefabs.Model(go, "MacGuffinIntact", "MacGuffin").gameObject
+            TrapPrefabs.Model(go, "MacGuffinCracked", "MacGuffin").gameObject
         };
         var broken = TrapPrefabs.Model(go, "MacGuffinBroken", "MacGuffin").gameObject;
         broken.SetActive(false);
