@@ -1,0 +1,256 @@
+using System.Linq;
+using Deathrun;
+using Deathrun.Data;
+using Deathrun.MapGrid;
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game;
+using static Level;
+
+public class RunTests
+{
+    private static int Count(string line)
+    {
+        lock (Lines)
+        {
+            return Lines.Count(l => l == line);
+        }
+    }
+
+    private static MacGuffinBehaviour MacGuffin => Get<MacGuffinBehaviour>();
+
+    // Job 11: in the run the builder clicks a flame: it fires with its linked neighbour, the outline
+    // shows the cooldown, and a click in the cooldown does nothing (killing: RemoteTrapsPushAndKill).
+    [Fact]
+    public void BuilderFiresLinkedTraps()
+    {
+        Builder("Feuerfalle");
+        Pick(Item("Feuerfalle"));
+        Tile(2, 5);
+        Click();
+        Tile(2, 6);
+        Click();
+        Run();
+        Frames(2);
+        Click();
+        Until(() => Count("[audio] flame") == 2);
+        var outline = Traps()[1].outline.GetComponent<LineRenderer>();
+        Frames(5);
+        Assert.True(outline.startColor.r > 0.9f && outline.startColor.g < 0.1f);
+        Frames(250);
+        Assert.InRange(outline.startColor.g, 0.4f, 0.6f);
+        Click();
+        Frames(10);
+        Assert.Equal(2, Count("[audio] flame"));
+        Frames(260);
+        Assert.Equal(Color.white, outline.startColor);
+        Click();
+        Until(() => Count("[audio] flame") == 4);
+    }
+
+    // Job 12: A and D move the builder camera along the course and the UFO slider follows; the hide
+    // button hides the UFO for its active time, then reloads.
+    [Fact]
+    public void BuilderCameraScrollsAndUfoHides()
+    {
+        Enter(true);
+        Run();
+        var ufo = Find("UFO").GetComponent<Slider>();
+        Do("press <Keyboard>/d");
+        Frames(50);
+        Do("release <Keyboard>/d");
+        Frames(100);
+        Assert.InRange(Camera.main.transform.position.z, 69, 71);
+        Assert.InRange(ufo.value, 0.65f, 0.71f);
+        Do("press <Keyboard>/a");
+        Frames(25);
+        Do("release <Keyboard>/a");
+        Assert.InRange(Get<BuilderCamController>().currentTrackPos, 0.59f, 0.61f);
+
+        var hide = Find("HideUFO").GetComponent<Button>();
+        var group = ufo.GetComponent<CanvasGroup>();
+        Do("click HideUFO");
+        Frames(30);
+        Assert.Equal(0.3f, group.alpha, 2);
+        Assert.False(hide.interactable);
+        Frames(250);
+        Assert.Equal(1f, group.alpha, 2);
+        Assert.False(hide.interactable);
+        Frames(500);
+        Assert.True(hide.interactable);
+    }
+
+    // Job 14: the runner picks the MacGuffin up (it becomes the owner); holding Interact charges a
+    // throw (meter, trajectory, sound), releasing throws it; walked into again within 0.5 s it is
+    // not caught, later it is; carried into the goal zone, the runners win.
+    [Fact]
+    public void RunnerCarriesThrowsAndScores()
+    {
+        Enter(false);
+        Run();
+        Do("press <Keyboard>/w");
+        Until(() => MacGuffin.isCarried);
+        Do("release <Keyboard>/w");
+        Assert.True(MacGuffin.photonView.IsMine);
+        Assert.True(Printed("[audio] macGuffinPickup"));
+        Frames(20);
+        Do("press <Keyboard>/e");
+        Frames(20);
+        Assert.Equal(1f, Find("Throw").GetComponent<CanvasGroup>().alpha, 2);
+        Assert.True(Printed("[audio] throwCharge"));
+        Assert.True(Find("ThrowLine").GetComponent<LineRenderer>().positionCount > 5);
+        Do("release <Keyboard>/e");
+        Do("press <Keyboard>/s");
+        Frames(6);
+        Assert.False(MacGuffin.isCarried);
+        Assert.True(Printed("[audio] throw"));
+        Do("release <Keyboard>/s");
+        Do("press <Keyboard>/w");
+        Frames(50);
+        Assert.False(MacGuffin.isCarried);
+        Do("release <Keyboard>/w");
+        Do("press <Keyboard>/s");
+        Until(() => MacGuffin.isCarried);
+        Do("release <Keyboard>/s");
+        Do("press <Keyboard>/w");
+        Until(() => State == GameState.RunnerWon);
+        Assert.InRange(MacGuffin.transform.position.z, 91, 93);
+    }
+
+    // Job 15: the local runner falls into the water: dead face, explosion, spectator; the dead
+    // panel names the watched runner, the switch key cycles the living ones; when the other two
+    // die on their clients, no runner is left and the builders win.
+    [Fact]
+    public void DeadRunnerSpectates()
+    {
+        RawClient cyan = null, green = null;
+        Enter(false, () =>
+        {
+            cyan = Other("Cyan", -3);
+            green = Other("Green", 0);
+        });
+        using (cyan)
+        using (green)
+        {
+            Assert.Equal(3, Gm.allPlayers.Count(p => p.PlayerType == PlayerType.Runner));
+            Run();
+            Do("press <Keyboard>/d");
+            Until(() => Me.PlayerType == PlayerType.Spectator);
+            Do("release <Keyboard>/d");
+            Assert.Equal(Faces.FaceType.Dead, Runner.GetComponent<Faces>().ActiveFace);
+            Assert.True(Printed("[audio] explosion"));
+            Assert.NotNull(Find("SpectatorCam"));
+            Assert.Equal(GameState.Running, State);
+            Until(() => Find("DeadPanel") && Text("Watching") == "Spieler Cyan");
+            Press("<Keyboard>/tab");
+            Assert.Equal("Spieler Grün", Text("Watching"));
+            Press("<Keyboard>/tab");
+            Assert.Equal("Spieler Cyan", Text("Watching"));
+
+            Rpc(cyan, cyan.Actor * 1000 + 1, "NetworkedPlayerDied");
+            Until(() => Gm.allPlayers.Count(p => p.PlayerType == PlayerType.Runner) == 1);
+            Assert.Equal(GameState.Running, State);
+            Rpc(green, green.Actor * 1000 + 1, "NetworkedPlayerDied");
+            Until(() => State == GameState.BuilderWon);
+        }
+    }
+
+    // Traps of a remote builder, placed and fired on its client: a pusher (a touch trap) fires
+    // when the runner enters and knocks it back; a flame fired while the runner stands in it fires
+    // its linked neighbour and kills the runner.
+    [Fact]
+    public void RemoteTrapsPushAndKill()
+    {
+        RawClient builder = null;
+        Enter(false, () =>
+        {
+            builder = new RawClient();
+            builder.Join(PhotonNetwork.CurrentRoom.Name);
+        });
+        using (builder)
+        {
+            var grid = Get<TrapGrid>().GetComponent<PhotonView>().ViewID;
+            // One placement a frame, as clicks come (placed in one frame, two flames link twice).
+            foreach (var place in new[] { new[] { 1, 2, 0, 0 }, new[] { 1, 1, 0, 0 }, new[] { 2, 2, 1, 1 } })
+            {
+                var count = Traps().Count;
+                Rpc(builder, grid, "NetworkPlaceTrap", place);
+                Until(() => Traps().Count > count);
+                Frames(1);
+            }
+
+            Run();
+            Do("press <Keyboard>/w");
+            Until(() => Printed("[audio] pusher"));
+            Until(() => Runner.GetComponent<Faces>().ActiveFace == Faces.FaceType.Ohno);
+            Do("release <Keyboard>/w");
+            Frames(60);
+            Assert.True(Runner.position.z < 28);
+            Assert.Equal(0, Count("[audio] flame"));
+
+            Do("press <Keyboard>/w");
+            Until(() => Runner.position.z > 31);
+            Do("release <Keyboard>/w");
+            Frames(10);
+            Rpc(builder, grid, "NetworkedTriggerDynamicTrap", 0);
+            Until(() => State == GameState.BuilderWon);
+            Assert.Equal(2, Count("[audio] flame"));
+            Assert.Equal(Faces.FaceType.Dead, Runner.GetComponent<Faces>().ActiveFace);
+        }
+    }
+
+    // The MacGuffin: dropped off the course it falls into the reset zone and is put back whole; a
+    // light throw does no damage, a hard one dents it, the next hard impact breaks it and the
+    // builders win.
+    [Fact]
+    public void MacGuffinResetsDamagesAndBreaks()
+    {
+        Enter(false);
+        Run();
+        var model = MacGuffin.transform;
+        Do("press <Keyboard>/w");
+        Until(() => MacGuffin.isCarried);
+        Do("release <Keyboard>/w");
+        Do("press <Keyboard>/d");
+        Until(() => Runner.position.x > 8.6f);
+        Do("release <Keyboard>/d");
+        Frames(10);
+        Press("<Keyboard>/e");
+        Until(() => MacGuffin.transform.position == new Vector3(0, 0.15f, 12));
+        Assert.True(Runner.position.x > 9);
+        Assert.True(model.Find("MacGuffinIntact").gameObject.activeSelf);
+
+        Do("press <Keyboard>/w");
+        Until(() => Runner.position.z > 11.2f);
+        Do("release <Keyboard>/w");
+        Do("press <Keyboard>/a");
+        Until(() => MacGuffin.isCarried);
+        Do("release <Keyboard>/a");
+        Do("press <Keyboard>/e");
+        Frames(10);
+        Do("release <Keyboard>/e");
+        Frames(40);
+        Assert.False(Printed("[audio] macGuffinHit"));
+        Assert.True(model.Find("MacGuffinIntact").gameObject.activeSelf);
+
+        Do("press <Keyboard>/s");
+        Frames(15);
+        Do("release <Keyboard>/s");
+        Do("press <Keyboard>/w");
+        Until(() => MacGuffin.isCarried);
+        Do("release <Keyboard>/w");
+        Do("press <Keyboard>/e");
+        Frames(500);
+        Do("release <Keyboard>/e");
+        Until(() => Printed("[audio] macGuffinHit"));
+        Assert.False(model.Find("MacGuffinBroken").gameObject.activeSelf);
+        Assert.False(model.Find("MacGuffinIntact").gameObject.activeSelf);
+        Assert.Equal(GameState.Running, State);
+        Until(() => State == GameState.BuilderWon);
+        Assert.True(Printed("[audio] macGuffinBroken"));
+        Assert.True(model.Find("MacGuffinBroken").gameObject.activeSelf);
+        Assert.False(model.Find("MacGuffinIntact").gameObject.activeSelf);
+    }
+}
