@@ -58,8 +58,8 @@ namespace Deathrun
                     totalPropability += trap.probability;
                 }
 
-                // rnd lies in 0..total-1; with weights 3 and 2 (total 5), rnd 0..3 gives the first
-                // trap and only rnd 4 the second, since the test is <=.
+                // rnd lies in 0..total-1; with weights 3 and 2 (total 5), rnd 0..2 gives the first
+                // trap and rnd 3..4 the second.
                 int rnd = UnityEngine.Random.Range(0, totalPropability);
                 
                 totalPropability = 0;
@@ -67,9 +67,7 @@ namespace Deathrun
                 {
                     totalPropability += trap.probability;
 
-                    // A trap with probability 0 can still be picked when rnd equals the running
-                    // sum before it.
-                    if (rnd <= totalPropability)
+                    if (rnd < totalPropability)
                     {
                         TrapCollection.Trap checker = trap;
 

@@ -201,6 +201,7 @@ public class BuildingTests
             Assert.InRange(worth, 96, 110);
         }
 
-        Assert.True(picks[1] > 1.6 * picks[2] && picks[0] > picks[2], string.Join(",", picks));
+        // Weights 3:4:2 (Stacheln, Feuerfalle, Schleuder), bent a little by the budget.
+        Assert.True(picks[1] > picks[0] && picks[0] > picks[2] && picks[0] < 2 * picks[2], string.Join(",", picks));
     }
 }
