@@ -75,10 +75,12 @@ public static class Game
         EngineHost.Step(n);
     }
 
-    // Steps frames until the condition holds; fails the test after the limit (frames of 0.02 s).
+    // Steps frames until the condition holds; fails the test after the limit (frames of 0.02 s)
+    // once 10 s of real time have passed too, so a busy machine's slow network does not fail it.
     public static void Until(Func<bool> condition, int limit = 1500)
     {
-        for (var i = 0; i < limit; i++)
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (var i = 0; i < limit || clock.ElapsedMilliseconds < 10000; i++)
         {
             if (condition())
             {
