@@ -85,7 +85,7 @@ public sealed class RawClient : IDisposable
     {
         Send(new JsonObject
         {
-            ["op"] = "create", ["name"] = name, ["max"] = 5, ["visible"] = visible, ["open"] = true, ["publish"] = true
+            ["op"] = "create", ["name"] = name, ["max"] = 5, ["visible"] = visible, ["publish"] = true
         });
         Joined();
         var seed = new JsonObject();

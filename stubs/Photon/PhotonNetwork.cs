@@ -144,7 +144,7 @@ namespace Photon.Pun
             Send(new JsonObject
             {
                 ["op"] = "create", ["name"] = roomName, ["max"] = roomOptions.MaxPlayers, ["visible"] = roomOptions.IsVisible,
-                ["open"] = roomOptions.IsOpen, ["publish"] = roomOptions.PublishUserId
+                ["publish"] = roomOptions.PublishUserId
             });
             return true;
         }
@@ -265,7 +265,7 @@ namespace Photon.Pun
                 foreach (var view in Views.Values.Where(v => v && v.IsMine && v.isActiveAndEnabled && v.ObservedComponents.Count > 0).ToList())
                 {
                     var stream = new PhotonStream(true, new List<object>());
-                    view.Serialize(stream, new PhotonMessageInfo(LocalPlayer));
+                    view.Serialize(stream);
                     data.Add(new JsonArray(view.ViewID, Wire.Encode(stream.Values.ToArray())));
                 }
                 if (data.Count > 0)
@@ -332,12 +332,8 @@ namespace Photon.Pun
                     {
                         view.SetOwner(null);
                     }
-                    var master = (int)msg["master"];
-                    var switched = master != CurrentRoom.MasterClientId;
-                    CurrentRoom.MasterClientId = master;
+                    CurrentRoom.MasterClientId = (int)msg["master"];
                     Call<IInRoomCallbacks>(t => t.OnPlayerLeftRoom(gone));
-                    if (switched)
-                        Call<IInRoomCallbacks>(t => t.OnMasterClientSwitched(GetPlayer(master)));
                     break;
                 case "left":
                     LeftRoom();
@@ -367,7 +363,7 @@ namespace Photon.Pun
                     Call<IInRoomCallbacks>(t => t.OnRoomPropertiesUpdate(changed));
                     break;
                 case "room":
-                    CurrentRoom.SetFlags((bool)msg["open"], (bool)msg["visible"], false);
+                    CurrentRoom.SetOpen((bool)msg["open"], false);
                     break;
                 case "level":
                     if (AutomaticallySyncScene && (string)msg["name"] != _loadedScene)
@@ -391,7 +387,7 @@ namespace Photon.Pun
                 foreach (var entry in msg["s"].AsArray())
                 {
                     if (Views.TryGetValue((int)entry[0], out var view) && view && !view.IsMine)
-                        view.Serialize(new PhotonStream(false, ((object[])Wire.Decode(entry[1])).ToList()), new PhotonMessageInfo(sender));
+                        view.Serialize(new PhotonStream(false, ((object[])Wire.Decode(entry[1])).ToList()));
                 }
             }
             else if (!Views.TryGetValue((int)msg["v"], out var view) || !view)
@@ -400,7 +396,7 @@ namespace Photon.Pun
             }
             else if (kind == "rpc")
             {
-                view.Execute((string)msg["m"], (object[])Wire.Decode(msg["a"]), sender);
+                view.Execute((string)msg["m"], (object[])Wire.Decode(msg["a"]));
             }
             else
             {
@@ -451,7 +447,6 @@ namespace Photon.Pun
             bool b => new JsonArray("b", b),
             int i => new JsonArray("i", i),
             float f => new JsonArray("f", f),
-            double d => new JsonArray("d", d),
             string s => new JsonArray("s", s),
             Enum e => new JsonArray("i", Convert.ToInt32(e)),
             Vector3 v => new JsonArray("v", v.x, v.y, v.z),
@@ -471,7 +466,6 @@ namespace Photon.Pun
                 "b" => (bool)a[1],
                 "i" => (int)a[1],
                 "f" => (float)a[1],
-                "d" => (double)a[1],
                 "s" => (string)a[1],
                 "v" => new Vector3((float)a[1], (float)a[2], (float)a[3]),
                 "q" => new Quaternion((float)a[1], (float)a[2], (float)a[3], (float)a[4]),
@@ -479,21 +473,6 @@ namespace Photon.Pun
             };
         }
 
-        internal static object To(object value, Type type)
-        {
-            if (value == null || type.IsInstanceOfType(value))
-                return value;
-            if (type.IsEnum)
-                return Enum.ToObject(type, value);
-            if (!type.IsArray)
-                return Convert.ChangeType(value, type);
-            var source = (object[])value;
-            var array = Array.CreateInstance(type.GetElementType(), source.Length);
-            for (var i = 0; i < source.Length; i++)
-            {
-                array.SetValue(To(source[i], type.GetElementType()), i);
-            }
-            return array;
-        }
+        internal static object To(object value, Type type) => type.IsEnum && value != null ? Enum.ToObject(type, value) : value;
     }
 }

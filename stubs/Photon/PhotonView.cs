@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient, AllViaServer }
+    public enum RpcTarget { All, AllViaServer }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute
@@ -28,12 +28,6 @@ namespace Photon.Pun
 
     public struct PhotonMessageInfo
     {
-        public PhotonMessageInfo(Player sender)
-        {
-            Sender = sender;
-        }
-
-        public Player Sender { get; }
     }
 
     public class PhotonStream
@@ -93,20 +87,16 @@ namespace Photon.Pun
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            var local = target == RpcTarget.All || target == RpcTarget.MasterClient && PhotonNetwork.IsMasterClient;
-            if (!local || target == RpcTarget.All)
+            PhotonNetwork.Send(new JsonObject
             {
-                PhotonNetwork.Send(new JsonObject
-                {
-                    ["op"] = "ev", ["to"] = target == RpcTarget.AllViaServer ? "all" : target == RpcTarget.MasterClient ? "master" : "others",
-                    ["k"] = "rpc", ["v"] = ViewID, ["m"] = methodName, ["a"] = Wire.Encode(parameters)
-                });
-            }
-            if (local)
-                Execute(methodName, parameters, PhotonNetwork.LocalPlayer);
+                ["op"] = "ev", ["to"] = target == RpcTarget.AllViaServer ? "all" : "others",
+                ["k"] = "rpc", ["v"] = ViewID, ["m"] = methodName, ["a"] = Wire.Encode(parameters)
+            });
+            if (target == RpcTarget.All)
+                Execute(methodName, parameters);
         }
 
-        internal void Execute(string methodName, object[] args, Player sender)
+        internal void Execute(string methodName, object[] args)
         {
             var found = false;
             foreach (var component in GetComponents<MonoBehaviour>())
@@ -119,7 +109,7 @@ namespace Photon.Pun
                 var values = new object[parameters.Length];
                 for (var i = 0; i < values.Length; i++)
                 {
-                    values[i] = i < args.Length ? Wire.To(args[i], parameters[i].ParameterType) : new PhotonMessageInfo(sender);
+                    values[i] = Wire.To(args[i], parameters[i].ParameterType);
                 }
                 method.Invoke(component, BindingFlags.DoNotWrapExceptions, null, values, null);
             }
@@ -149,11 +139,11 @@ namespace Photon.Pun
             }
         }
 
-        internal void Serialize(PhotonStream stream, PhotonMessageInfo info)
+        internal void Serialize(PhotonStream stream)
         {
             foreach (var c in ObservedComponents)
             {
-                (c as IPunObservable)?.OnPhotonSerializeView(stream, info);
+                (c as IPunObservable)?.OnPhotonSerializeView(stream, new PhotonMessageInfo());
             }
         }
     }
@@ -182,7 +172,7 @@ namespace Photon.Pun
         public PhotonView photonView => _photonView ? _photonView : _photonView = GetComponent<PhotonView>();
     }
 
-    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IConnectionCallbacks, ILobbyCallbacks, IMatchmakingCallbacks, IInRoomCallbacks
+    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IConnectionCallbacks, IMatchmakingCallbacks, IInRoomCallbacks
     {
         public virtual void OnEnable() => PhotonNetwork.AddCallbackTarget(this);
         public virtual void OnDisable() => PhotonNetwork.RemoveCallbackTarget(this);
@@ -199,6 +189,5 @@ namespace Photon.Pun
         public virtual void OnPlayerEnteredRoom(Player newPlayer) { }
         public virtual void OnPlayerLeftRoom(Player otherPlayer) { }
         public virtual void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged) { }
-        public virtual void OnMasterClientSwitched(Player newMasterClient) { }
     }
 }

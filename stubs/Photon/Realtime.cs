@@ -18,18 +18,12 @@ namespace ExitGames.Client.Photon
 
 namespace Photon.Realtime
 {
-    public enum DisconnectCause { None, ExceptionOnConnect, ServerTimeout, ClientTimeout, DisconnectByServerLogic, DisconnectByClientLogic }
+    public enum DisconnectCause { ServerTimeout, ClientTimeout, DisconnectByClientLogic }
 
     public interface IConnectionCallbacks
     {
         void OnConnectedToMaster();
         void OnDisconnected(DisconnectCause cause);
-    }
-
-    public interface ILobbyCallbacks
-    {
-        void OnJoinedLobby();
-        void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 
     public interface IMatchmakingCallbacks
@@ -47,7 +41,6 @@ namespace Photon.Realtime
         void OnPlayerEnteredRoom(Player newPlayer);
         void OnPlayerLeftRoom(Player otherPlayer);
         void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
-        void OnMasterClientSwitched(Player newMasterClient);
     }
 
     public class Player
@@ -62,17 +55,14 @@ namespace Photon.Realtime
         public int ActorNumber { get; }
         public string UserId { get; }
         public bool IsLocal { get; }
-        public bool IsMasterClient => PhotonNetwork.CurrentRoom != null && PhotonNetwork.CurrentRoom.MasterClientId == ActorNumber;
         public override bool Equals(object other) => other is Player p && p.ActorNumber == ActorNumber;
         public override int GetHashCode() => ActorNumber;
-        public override string ToString() => "#" + ActorNumber.ToString("00");
     }
 
     public class RoomOptions
     {
         public int MaxPlayers;
         public bool IsVisible = true;
-        public bool IsOpen = true;
         public bool PublishUserId;
         public int PlayerTtl;
     }
@@ -84,7 +74,6 @@ namespace Photon.Realtime
         public string Name { get; protected set; }
         public bool IsOpen => isOpen;
         public bool IsVisible => isVisible;
-        public int MaxPlayers { get; protected set; }
         public Hashtable CustomProperties { get; } = new Hashtable();
     }
 
@@ -95,7 +84,6 @@ namespace Photon.Realtime
         internal Room(JsonObject msg)
         {
             Name = (string)msg["name"];
-            MaxPlayers = (int)msg["max"];
             isOpen = (bool)msg["open"];
             isVisible = (bool)msg["visible"];
             MasterClientId = (int)msg["master"];
@@ -111,15 +99,14 @@ namespace Photon.Realtime
         public new bool IsOpen
         {
             get => isOpen;
-            set => SetFlags(value, isVisible, true);
+            set => SetOpen(value, true);
         }
 
-        internal void SetFlags(bool open, bool visible, bool send)
+        internal void SetOpen(bool open, bool send)
         {
-            if (send && (open != isOpen || visible != isVisible))
-                PhotonNetwork.Send(new JsonObject { ["op"] = "room", ["open"] = open, ["visible"] = visible });
+            if (send && open != isOpen)
+                PhotonNetwork.Send(new JsonObject { ["op"] = "room", ["open"] = open });
             isOpen = open;
-            isVisible = visible;
         }
 
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null)

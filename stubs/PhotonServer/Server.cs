@@ -15,7 +15,6 @@ namespace PhotonServer
         private readonly TcpListener _listener;
         private readonly object _lock = new object();
         private readonly List<Room> _rooms = new List<Room>();
-        private readonly List<Peer> _peers = new List<Peer>();
 
         public Server(IPAddress address, int port)
         {
@@ -29,37 +28,14 @@ namespace PhotonServer
             return ((IPEndPoint)_listener.LocalEndpoint).Port;
         }
 
-        public void Stop()
-        {
-            _listener.Stop();
-            lock (_lock)
-            {
-                foreach (var peer in _peers.ToList())
-                {
-                    peer.Client.Close();
-                }
-            }
-        }
-
         private void AcceptLoop()
         {
-            try
+            while (true)
             {
-                while (true)
-                {
-                    var peer = new Peer { Client = _listener.AcceptTcpClient() };
-                    peer.Client.NoDelay = true;
-                    peer.Writer = new StreamWriter(peer.Client.GetStream()) { AutoFlush = true };
-                    lock (_lock)
-                    {
-                        _peers.Add(peer);
-                    }
-                    new Thread(() => ReadLoop(peer)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception)
-            {
-                // Stop() closed the listener.
+                var peer = new Peer { Client = _listener.AcceptTcpClient() };
+                peer.Client.NoDelay = true;
+                peer.Writer = new StreamWriter(peer.Client.GetStream()) { AutoFlush = true };
+                new Thread(() => ReadLoop(peer)) { IsBackground = true }.Start();
             }
         }
 
@@ -85,7 +61,6 @@ namespace PhotonServer
             lock (_lock)
             {
                 Leave(peer, false);
-                _peers.Remove(peer);
             }
             peer.Client.Close();
         }
@@ -99,7 +74,7 @@ namespace PhotonServer
             switch (op)
             {
                 case "hello":
-                    peer.User = (string)msg["user"] ?? Guid.NewGuid().ToString();
+                    peer.User = Guid.NewGuid().ToString();
                     peer.Send(new JsonObject { ["op"] = "welcome", ["user"] = peer.User });
                     break;
                 case "create":
@@ -111,7 +86,7 @@ namespace PhotonServer
                     }
                     room = new Room
                     {
-                        Name = name, Max = (int)msg["max"], Visible = (bool)msg["visible"], Open = (bool)msg["open"],
+                        Name = name, Max = (int)msg["max"], Visible = (bool)msg["visible"], Open = true,
                         Publish = (bool)msg["publish"]
                     };
                     _rooms.Add(room);
@@ -156,8 +131,7 @@ namespace PhotonServer
                     Broadcast(room, null, new JsonObject { ["op"] = "props", ["set"] = set.DeepClone() });
                     break;
                 case "room":
-                    room.Open = (bool?)msg["open"] ?? room.Open;
-                    room.Visible = (bool?)msg["visible"] ?? room.Visible;
+                    room.Open = (bool)msg["open"];
                     Broadcast(room, peer, msg);
                     break;
                 case "level":
@@ -172,11 +146,7 @@ namespace PhotonServer
                         room.Kept.RemoveAll(k => k.Key == keep);
                         room.Kept.Add(new Kept { Key = keep, Owner = peer.Actor, Line = msg.ToJsonString() });
                     }
-                    var to = (string)msg["to"];
-                    if (to == "master")
-                        room.Players.First(p => p.Actor == room.Master).Send(msg);
-                    else
-                        Broadcast(room, to == "all" ? null : peer, msg);
+                    Broadcast(room, (string)msg["to"] == "all" ? null : peer, msg);
                     break;
             }
         }
@@ -198,7 +168,7 @@ namespace PhotonServer
             }
             peer.Send(new JsonObject
             {
-                ["op"] = "joined", ["created"] = created, ["actor"] = peer.Actor, ["name"] = room.Name, ["max"] = room.Max,
+                ["op"] = "joined", ["created"] = created, ["actor"] = peer.Actor, ["name"] = room.Name,
                 ["open"] = room.Open, ["visible"] = room.Visible, ["props"] = room.Props.DeepClone(),
                 ["level"] = room.Level, ["master"] = room.Master, ["players"] = players
             });
