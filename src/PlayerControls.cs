@@ -8,13 +8,6 @@ public class PlayerControls
     public PlayerMovementActions PlayerMovement { get; } = new PlayerMovementActions();
     public BuilderControlActions BuilderControl { get; } = new BuilderControlActions();
 
-    public void Enable()
-    {
-        GlobalControls.Enable();
-        PlayerMovement.Enable();
-        BuilderControl.Enable();
-    }
-
     public void Disable()
     {
         GlobalControls.Disable();

@@ -18,12 +18,6 @@ namespace Deathrun.Data
     [Serializable]
     public class SceneReference
     {
-        [SerializeField] private string scenePath;
-
-        public string ScenePath
-        {
-            get => scenePath;
-            set => scenePath = value;
-        }
+        [field: SerializeField] public string ScenePath { get; set; }
     }
 }

@@ -5,21 +5,16 @@ namespace Cinemachine
 {
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
-        private static bool _registered;
         private static int _activations;
         public int Priority = 10;
         public Transform Follow;
         public Transform LookAt;
         private int _activatedAt;
 
-        protected CinemachineVirtualCameraBase()
+        static CinemachineVirtualCameraBase()
         {
-            if (!_registered)
-            {
-                _registered = true;
-                EngineHost.AddStage(FrameStage.AfterLateUpdate, Brain);
-                EngineHost.Resetting += () => _activations = 0;
-            }
+            EngineHost.AddStage(FrameStage.AfterLateUpdate, Brain);
+            EngineHost.Resetting += () => _activations = 0;
         }
 
         protected virtual void OnEnable()

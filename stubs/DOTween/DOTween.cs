@@ -40,10 +40,6 @@ namespace DG.Tweening
         };
     }
 
-    public class Tweener : Tween
-    {
-    }
-
     public static class DOTween
     {
         private static readonly List<Tween> _tweens = new List<Tween>();
@@ -54,22 +50,22 @@ namespace DG.Tweening
             EngineHost.Resetting += _tweens.Clear;
         }
 
-        public static Tweener To(Func<float> getter, Action<float> setter, float endValue, float duration) =>
+        public static Tween To(Func<float> getter, Action<float> setter, float endValue, float duration) =>
             Float(null, getter, setter, endValue, duration);
 
-        public static Tweener To(Action<float> setter, float startValue, float endValue, float duration) =>
-            Play(null, duration, () => t => setter(t >= 1 ? endValue : startValue + (endValue - startValue) * t));
+        public static Tween To(Action<float> setter, float startValue, float endValue, float duration) =>
+            Float(null, () => startValue, setter, endValue, duration);
 
-        internal static Tweener Float(Object target, Func<float> getter, Action<float> setter, float endValue, float duration) =>
+        internal static Tween Float(Object target, Func<float> getter, Action<float> setter, float endValue, float duration) =>
             Play(target, duration, () =>
             {
                 float start = getter();
                 return t => setter(t >= 1 ? endValue : start + (endValue - start) * t);
             });
 
-        internal static Tweener Play(Object target, float duration, Func<Action<float>> begin)
+        internal static Tween Play(Object target, float duration, Func<Action<float>> begin)
         {
-            var tween = new Tweener { Target = target, Duration = duration, Begin = begin };
+            var tween = new Tween { Target = target, Duration = duration, Begin = begin };
             _tweens.Add(tween);
             return tween;
         }
@@ -94,44 +90,44 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static T SetEase<T>(this T tween, Ease ease) where T : Tween
+        public static Tween SetEase(this Tween tween, Ease ease)
         {
             tween.Ease = ease;
             return tween;
         }
 
-        public static T OnComplete<T>(this T tween, TweenCallback action) where T : Tween
+        public static Tween OnComplete(this Tween tween, TweenCallback action)
         {
             tween.onComplete = action;
             return tween;
         }
 
-        public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
+        public static Tween DOFade(this CanvasGroup target, float endValue, float duration) =>
             DOTween.Float(target, () => target.alpha, v => target.alpha = v, endValue, duration);
 
-        public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
+        public static Tween DOFade(this Graphic target, float endValue, float duration) =>
             DOTween.Float(target, () => target.color.a, v => target.color.a = v, endValue, duration);
 
-        public static Tweener DOFade(this AudioSource target, float endValue, float duration) =>
+        public static Tween DOFade(this AudioSource target, float endValue, float duration) =>
             DOTween.Float(target, () => target.volume, v => target.volume = v, endValue, duration);
 
-        public static Tweener DOFillAmount(this Image target, float endValue, float duration) =>
+        public static Tween DOFillAmount(this Image target, float endValue, float duration) =>
             DOTween.Float(target, () => target.fillAmount, v => target.fillAmount = v, endValue, duration);
 
-        public static Tweener DOColor(this Graphic target, Color endValue, float duration) =>
+        public static Tween DOColor(this Graphic target, Color endValue, float duration) =>
             DOTween.Play(target, duration, () =>
             {
                 Color start = target.color;
                 return t => target.color = t >= 1 ? endValue : Color.Lerp(start, endValue, t);
             });
 
-        public static Tweener DOMoveX(this Transform target, float endValue, float duration) =>
+        public static Tween DOMoveX(this Transform target, float endValue, float duration) =>
             DOTween.Float(target, () => target.position.x, v => target.position = new Vector3(v, target.position.y, target.position.z), endValue, duration);
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration) =>
+        public static Tween DOLocalMoveX(this Transform target, float endValue, float duration) =>
             DOTween.Float(target, () => target.localPosition.x, v => target.localPosition = new Vector3(v, target.localPosition.y, target.localPosition.z), endValue, duration);
 
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration) =>
+        public static Tween DOLocalMoveY(this Transform target, float endValue, float duration) =>
             DOTween.Float(target, () => target.localPosition.y, v => target.localPosition = new Vector3(target.localPosition.x, v, target.localPosition.z), endValue, duration);
     }
 }

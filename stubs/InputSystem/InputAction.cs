@@ -17,13 +17,10 @@ namespace UnityEngine.InputSystem
         {
             private readonly object _value;
 
-            internal CallbackContext(InputAction action, object value)
+            internal CallbackContext(object value)
             {
-                this.action = action;
                 _value = value;
             }
-
-            public InputAction action { get; }
 
             public T ReadValue<T>() where T : struct => _value == null ? default : (T)_value;
         }
@@ -38,7 +35,7 @@ namespace UnityEngine.InputSystem
         internal readonly List<Binding> Bindings = new List<Binding>();
         private object _value;
 
-        public InputAction(string name = null, InputActionType type = default, string binding = null)
+        public InputAction(string name, InputActionType type, string binding)
         {
             this.name = name;
             this.type = type;
@@ -50,14 +47,10 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
-        public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
 
-        public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
-
-        public T ReadValue<T>() where T : struct => _value == null ? default : (T)_value;
 
         // An action enabled while its control is held waits for the next change of that control.
         public void Enable()
@@ -82,7 +75,7 @@ namespace UnityEngine.InputSystem
             _value = null;
             if (held)
             {
-                canceled?.Invoke(new CallbackContext(this, null));
+                canceled?.Invoke(new CallbackContext(null));
             }
         }
 
@@ -110,7 +103,6 @@ namespace UnityEngine.InputSystem
             }
             else if (isNow && !was)
             {
-                Fire(started);
                 Fire(performed);
             }
             else if (was && !isNow)
@@ -125,7 +117,7 @@ namespace UnityEngine.InputSystem
 
         internal bool Reads(string path) => Bindings.Exists(b => b.Path == path || b.Parts.ContainsValue(path));
 
-        private void Fire(Action<CallbackContext> handlers) => handlers?.Invoke(new CallbackContext(this, _value));
+        private void Fire(Action<CallbackContext> handlers) => handlers?.Invoke(new CallbackContext(_value));
 
         // A button counts as pressed from half way; values count when not zero.
         private bool Actuated(object value) =>
@@ -177,21 +169,12 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public IReadOnlyList<InputAction> actions => _actions;
-        public bool enabled => _actions.Exists(a => a.enabled);
-
-        public InputAction FindAction(string actionName) =>
-            _actions.Find(a => string.Equals(a.name, actionName, StringComparison.OrdinalIgnoreCase));
 
         public void Enable() => _actions.ForEach(a => a.Enable());
 
         public void Disable() => _actions.ForEach(a => a.Disable());
 
-        internal void Add(InputAction action)
-        {
-            action.actionMap = this;
-            _actions.Add(action);
-        }
+        internal void Add(InputAction action) => _actions.Add(action);
     }
 
     public static class InputActionSetupExtensions
@@ -212,7 +195,7 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default, string binding = null)
+        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type, string binding = null)
         {
             InputAction action = new InputAction(name, type, binding);
             map.Add(action);
@@ -230,13 +213,5 @@ namespace UnityEngine.InputSystem
 
     public class InputActionReference : ScriptableObject
     {
-        public InputAction action { get; private set; }
-
-        public static InputActionReference Create(InputAction action)
-        {
-            InputActionReference reference = CreateInstance<InputActionReference>();
-            reference.action = action;
-            return reference;
-        }
     }
 }

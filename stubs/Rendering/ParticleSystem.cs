@@ -17,13 +17,14 @@ namespace UnityEngine
 
         public float emissionRate { get => RateOverTime.constant; set => RateOverTime = value; }
 
-        public void Play(bool withChildren = true) => ForAll(withChildren, p => { p._playing = true; p._paused = false; });
-        public void Stop(bool withChildren = true) => ForAll(withChildren, p => { p._playing = false; p._paused = false; });
-        public void Pause(bool withChildren = true) => ForAll(withChildren, p => p._paused = true);
+        // As in the engine, these reach the child systems too.
+        public void Play() => ForAll(p => { p._playing = true; p._paused = false; });
+        public void Stop() => ForAll(p => { p._playing = false; p._paused = false; });
+        public void Pause() => ForAll(p => p._paused = true);
 
-        private void ForAll(bool withChildren, System.Action<ParticleSystem> action)
+        private void ForAll(System.Action<ParticleSystem> action)
         {
-            foreach (ParticleSystem p in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
+            foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true))
             {
                 action(p);
             }

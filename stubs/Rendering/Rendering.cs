@@ -11,33 +11,26 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
 
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader != null ? shader.name : "";
         }
 
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
             _properties = new Dictionary<string, object>(source._properties);
         }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Color color { get => Get("_Color", Color.white); set => _properties["_Color"] = value; }
+        public Texture mainTexture { get => Get<Texture>("_MainTex", null); set => _properties["_MainTex"] = value; }
 
-        public void SetColor(string name, Color value) => _properties[name] = value;
-        public Color GetColor(string name) => _properties.TryGetValue(name, out object v) ? (Color)v : Color.white;
         public void SetFloat(string name, float value) => _properties[name] = value;
-        public float GetFloat(string name) => _properties.TryGetValue(name, out object v) ? (float)v : 0;
         public void SetVector(string name, Vector4 value) => _properties[name] = value;
-        public Vector4 GetVector(string name) => _properties.TryGetValue(name, out object v) ? (Vector4)v : Vector4.zero;
-        public void SetTexture(string name, Texture value) => _properties[name] = value;
-        public Texture GetTexture(string name) => _properties.TryGetValue(name, out object v) ? (Texture)v : null;
+
+        private T Get<T>(string name, T unset) => _properties.TryGetValue(name, out object v) ? (T)v : unset;
     }
 
     public class Renderer : Component
@@ -117,8 +110,6 @@ namespace UnityEngine
             set => Array.Resize(ref _positions, value);
         }
 
-        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, _positions, Math.Min(positions.Length, _positions.Length));
     }
 
@@ -163,15 +154,13 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect, name = texture.name };
     }
 
     public class Light : Behaviour
     {
         public float intensity = 1;
-        public Color color = Color.white;
     }
 }

@@ -1,8 +1,7 @@
-// Stand-in for the Universal Render Pipeline's namespace (the scripts import it; the camera's pipeline data is all it holds here), written for this project's scripts.
+// Stand-in for the Universal Render Pipeline's namespace (the scripts import it and use none of it; this one type keeps the namespace), written for this project's scripts.
 namespace UnityEngine.Rendering.Universal
 {
     public class UniversalAdditionalCameraData : MonoBehaviour
     {
-        public bool renderPostProcessing;
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, UpperCase = 16 }
+    public enum FontStyles { Bold = 1, UpperCase = 16 }
 
     // A prefab's texts are not drawn, so only texts of objects in scenes print.
     public class TMP_Text : Graphic
@@ -38,15 +38,10 @@ namespace TMPro
     {
     }
 
-    public class TextMeshPro : TMP_Text
-    {
-    }
-
     public class TMP_InputField : Selectable
     {
         private string _text = "";
         public int characterLimit;
-        public TMP_Text textComponent;
         public UnityEvent<string> onValueChanged = new UnityEvent<string>();
 
         public string text
@@ -58,7 +53,6 @@ namespace TMPro
                 if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
                 if (_text == value) return;
                 _text = value;
-                if (textComponent) textComponent.text = value;
                 onValueChanged.Invoke(value);
             }
         }
@@ -85,7 +79,6 @@ namespace TMPro
 
         private int _value;
         public List<OptionData> options = new List<OptionData>();
-        public TMP_Text captionText;
         public UnityEvent<int> onValueChanged = new UnityEvent<int>();
 
         // As in the engine, the value stays within the options (a dropdown without options keeps 0).
@@ -98,7 +91,6 @@ namespace TMPro
                 value = Mathf.Clamp(value, 0, options.Count - 1);
                 if (_value == value) return;
                 _value = value;
-                if (captionText) captionText.text = options[value].text;
                 onValueChanged.Invoke(value);
             }
         }

@@ -1,13 +1,8 @@
 // Stand-in for UnityEngine.EventSystems (pointer event data and handler interfaces), written for this project's scripts.
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData
+    public class PointerEventData
     {
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public GameObject pointerEnter;
     }
 
     public interface IPointerEnterHandler

@@ -21,8 +21,8 @@ namespace UnityEngine.EventSystems
             };
         }
 
-        // Pointer events reach an active object unless a CanvasGroup above it blocks raycasts.
-        private static bool Reachable(GameObject go) => go && go.activeInHierarchy && CanvasGroup.Allows(go.transform, true);
+        // Pointer events reach an active object.
+        private static bool Reachable(GameObject go) => go && go.activeInHierarchy;
 
         // The handlers of one object, enabled ones only, as the event system sends them.
         private static List<T> Handlers<T>(GameObject go) where T : class
@@ -45,7 +45,7 @@ namespace UnityEngine.EventSystems
         {
             if (!Reachable(go)) return;
             Press(go);
-            var data = new PointerEventData { pointerEnter = go };
+            var data = new PointerEventData();
             for (Transform t = go.transform; t != null; t = t.parent)
             {
                 List<IPointerClickHandler> handlers = Handlers<IPointerClickHandler>(t.gameObject);
@@ -61,7 +61,7 @@ namespace UnityEngine.EventSystems
         {
             if (!Reachable(go)) go = null;
             List<GameObject> old = Chain(_hovered), now = Chain(go);
-            var data = new PointerEventData { pointerEnter = go };
+            var data = new PointerEventData();
             _hovered = go;
             foreach (GameObject o in old)
             {

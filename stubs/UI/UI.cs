@@ -8,17 +8,16 @@ namespace UnityEngine
     {
         private float _alpha = 1;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
 
         public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
 
-        // False when an enabled group on t or above it turns off interaction (or raycasts).
-        internal static bool Allows(Transform t, bool raycasts)
+        // False when an enabled group on t or above it turns off interaction.
+        internal static bool Allows(Transform t)
         {
             for (; t != null; t = t.parent)
             {
                 CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g && g.enabled && !(raycasts ? g.blocksRaycasts : g.interactable)) return false;
+                if (g && g.enabled && !g.interactable) return false;
             }
             return true;
         }
@@ -52,9 +51,7 @@ namespace UnityEngine.UI
     {
         public bool interactable = true;
 
-        public bool IsInteractable() => interactable && CanvasGroup.Allows(transform, false);
-
-        internal bool Usable => isActiveAndEnabled && IsInteractable();
+        internal bool Usable => isActiveAndEnabled && interactable && CanvasGroup.Allows(transform);
     }
 
     public class Button : Selectable, IPointerClickHandler
