@@ -142,7 +142,7 @@ public static class LevelScene
         var zone = Assets.Go("WaterZone", water);
         TrapPrefabs.Box(zone, Vector3.zero, new Vector3(200, 4, 300), true);
         zone.AddComponent<Rigidbody>().isKinematic = true;
-        zone.AddComponent<TrapKillZone>().waterZone = true;
+        zone.AddComponent<TrapKillZone>();
         zone.AddComponent<Watersplash>().splash = Assets.Sound(zone, "splash");
         TrapPrefabs.Box(Assets.Go("Seabed", null, 0, -14, 50), Vector3.zero, new Vector3(200, 2, 300));
     }
@@ -215,7 +215,6 @@ public static class LevelScene
         var hideButton = hide.AddComponent<Button>();
         var ufoHide = hide.AddComponent<UIUFOHide>();
         ufoHide.background = Assets.Ui("HideUFOFill", hide).AddComponent<Image>();
-        ufoHide.iconBackground = Assets.Ui("HideUFOIconBackground", hide).AddComponent<Image>();
         ufoHide.icon = Assets.Ui("HideUFOIcon", hide).AddComponent<Image>();
         ufoHide.activeTime = 5;
         ufoHide.reloadTime = 10;
@@ -229,13 +228,12 @@ public static class LevelScene
         var buildingMenu = menu.AddComponent<UIBuildingMenu>();
         buildingMenu.trapGrid = trapGrid;
         buildingMenu.trapMenu = Assets.Ui("TrapMenu", menu);
-        buildingMenu.menuItemPrefab = TrapPrefabs.PaletteItem;
         buildingMenu.buttonIdle = Assets.Sprite("trapButtonIdle");
         buildingMenu.buttonHover = Assets.Sprite("trapButtonHover");
         buildingMenu.buttonActive = Assets.Sprite("trapButtonActive");
         trapGrid.uiBuildingMenu = buildingMenu;
 
-        manager.roundEndUI = RoundEnd(roomData);
+        RoundEnd(roomData);
     }
 
     private static GameObject Timer(GameObject parent, BuildTimer buildTimer)
@@ -273,7 +271,7 @@ public static class LevelScene
         mapMacGuffin.groundPosition = 0;
     }
 
-    private static GameObject RoundEnd(RoomData roomData)
+    private static void RoundEnd(RoomData roomData)
     {
         var go = Assets.Ui("UIRoundEnd");
         var roundEnd = go.AddComponent<UIRoundEnd>();
@@ -288,15 +286,12 @@ public static class LevelScene
         roundEnd.gameEnd = Assets.Ui("GameEnd", go);
         roundEnd.gameEnd.AddComponent<CanvasGroup>();
         roundEnd.runnerWin = Assets.Text(roundEnd.gameEnd, "RunnerWin", "Die Läufer gewinnen!").gameObject;
-        roundEnd.runnerWinImage = Assets.Ui("RunnerWinImage", roundEnd.gameEnd);
         roundEnd.builderWin = Assets.Text(roundEnd.gameEnd, "BuilderWin", "Die Erbauer gewinnen!").gameObject;
-        roundEnd.builderWinImage = Assets.Ui("BuilderWinImage", roundEnd.gameEnd);
         roundEnd.finalScore = Assets.Text(roundEnd.gameEnd, "FinalScore");
         Assets.Button(roundEnd.gameEnd, "LeaveButton", "VERLASSEN", roundEnd.LeaveRoom);
         roundEnd.roundEndFadeIn = Assets.Sound(go, "roundEndIn");
         roundEnd.roundEndFadeOut = Assets.Sound(go, "roundEndOut");
         roundEnd.pointAdded = Assets.Sound(go, "pointAdded");
         roundEnd.gameEndFanfare = Assets.Sound(go, "fanfare");
-        return go;
     }
 }

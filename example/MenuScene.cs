@@ -141,8 +141,8 @@ public static class MenuScene
         var options = manager.mainMenu.AddComponent<UIOptionsMenu>();
         options.menuManager = manager;
         Assets.Button(manager.mainMenu, "Resume", "", manager.CloseCompletely);
-        options.options = Assets.Button(manager.mainMenu, "Settings", "", options.Settings).gameObject;
-        options.credits = Assets.Button(manager.mainMenu, "Credits", "", options.Credits).gameObject;
+        Assets.Button(manager.mainMenu, "Settings", "", options.Settings);
+        Assets.Button(manager.mainMenu, "Credits", "", options.Credits);
         Assets.Button(manager.mainMenu, "HowToPlay", "", options.HowToPlay);
         options.mainmenu = Assets.Button(manager.mainMenu, "Leave", "", options.LeaveRoom).gameObject;
         options.exit = Assets.Button(manager.mainMenu, "Exit", "", options.EndGame).gameObject;
@@ -154,12 +154,10 @@ public static class MenuScene
         Slider("MusicVolume", manager.settingsMenu).onValueChanged.AddListener(settings.SetMusicVolume);
         Slider("SoundVolume", manager.settingsMenu).onValueChanged.AddListener(settings.SetSoundsVolume);
         settings.isFullscreenToggle = Assets.Ui("Fullscreen", manager.settingsMenu).AddComponent<Toggle>();
-        settings.resolutionDropdown = Dropdown("Resolution", manager.settingsMenu, "1920 x 1080");
         settings.qualityDropdown = Dropdown("Quality", manager.settingsMenu, QualitySettings.names);
         foreach (KeyRebinding.PlayerActions action in Enum.GetValues(typeof(KeyRebinding.PlayerActions)))
         {
             var row = Assets.Ui("Rebind" + action + "Row", manager.settingsMenu).AddComponent<KeyRebinding>();
-            row.targetAction = action;
             row.bindingText = Assets.Text(row.gameObject, "Rebind" + action + "Key");
             row.button = Assets.Button(row.gameObject, "Rebind" + action, "", row.StartRebinding);
         }

@@ -53,9 +53,8 @@ public static class PlayerPrefab
         var faces = runner.AddComponent<Faces>();
         runner.AddComponent<PlayerColor>();
         var sounds = runner.AddComponent<RigidbodySound>();
-        sounds.movementBase = locomotion.movementBase = player.movementBase = Assets.Sound(runner, "movementBase", true);
-        sounds.movementMove = locomotion.movementMove = Assets.Sound(runner, "movementMove", true);
-        sounds.jump = locomotion.jump = Assets.Sound(runner, "jetpack", true);
+        sounds.movementBase = player.movementBase = Assets.Sound(runner, "movementBase", true);
+        sounds.jump = Assets.Sound(runner, "jetpack", true);
         runner.AddComponent<PhotonView>().ObservedComponents = new List<Component> { runner.AddComponent<PhotonTransformView>() };
 
         locomotion.raycaster = Child("Raycaster", runner, 0, 0.5f, 0).transform;

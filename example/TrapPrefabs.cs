@@ -13,19 +13,16 @@ public static class TrapPrefabs
     public const int TrapLayer = 8;
 
     public static GameObject Tile;
-    public static GameObject Spikes;
-    public static GameObject Flame;
-    public static GameObject Pusher;
     public static TrapCollection Collection;
     public static GameObject PaletteItem;
     public static GameObject MapRunner;
     public static Material PreviewMaterial;
-    public static RuntimeAnimatorController TrapController;
+    private static RuntimeAnimatorController _trapController;
 
     public static void Build()
     {
         PreviewMaterial = Assets.Material("Preview");
-        TrapController = EngineHost.Asset<RuntimeAnimatorController>(() => new AnimatorController
+        _trapController = EngineHost.Asset<RuntimeAnimatorController>(() => new AnimatorController
         {
             DefaultState = "Default",
             States =
@@ -42,18 +39,15 @@ public static class TrapPrefabs
             }
         });
         Tile = EngineHost.Asset(BuildTile);
-        Spikes = EngineHost.Asset(BuildSpikes);
-        Flame = EngineHost.Asset(BuildFlame);
-        Pusher = EngineHost.Asset(BuildPusher);
         Collection = EngineHost.Asset(() =>
         {
             var collection = ScriptableObject.CreateInstance<TrapCollection>();
             collection.name = "TrapCollection";
             collection.trapList = new List<TrapCollection.Trap>
             {
-                Entry("Stacheln", Spikes, false, false, 20, 3),
-                Entry("Feuerfalle", Flame, true, true, 15, 4),
-                Entry("Schleuder", Pusher, false, false, 25, 2)
+                Entry("Stacheln", EngineHost.Asset(BuildSpikes), false, false, 20, 3),
+                Entry("Feuerfalle", EngineHost.Asset(BuildFlame), true, true, 15, 4),
+                Entry("Schleuder", EngineHost.Asset(BuildPusher), false, false, 25, 2)
             };
             return collection;
         });
@@ -65,8 +59,8 @@ public static class TrapPrefabs
     {
         return new TrapCollection.Trap
         {
-            name = name, prefab = prefab, icon = Assets.Texture(prefab.name + "Icon"), active = active, timer = active,
-            linkable = linkable, value = value, probability = probability, timerValue = active ? 10 : 0
+            name = name, prefab = prefab, icon = Assets.Texture(prefab.name + "Icon"), active = active,
+            linkable = linkable, value = value, probability = probability
         };
     }
 
@@ -149,7 +143,7 @@ public static class TrapPrefabs
     private static DynamicTrap Dynamic(GameObject go, float cooldown, bool interactable, bool linked, string sound)
     {
         var animator = go.AddComponent<Animator>();
-        animator.runtimeAnimatorController = TrapController;
+        animator.runtimeAnimatorController = _trapController;
         var trap = go.AddComponent<DynamicTrap>();
         trap.cooldown = cooldown;
         trap.triggerSound = Assets.Sound(Part("TriggerSound", go), sound);

@@ -6,17 +6,10 @@ using Deathrun.MapGrid;
 using UnityEngine;
 using Xunit;
 using static Game;
+using static Level;
 
 public class AudioEffectsTests
 {
-    private static int Count(string line)
-    {
-        lock (Lines)
-        {
-            return Lines.Count(l => l == line);
-        }
-    }
-
     // Job 21: the menu's music plays its intro, then its loop; the lobby's plays its loop; a button
     // plays its effect by name; the debug effect plays on the transition source; a fade turns the
     // music into another loop.
@@ -99,14 +92,13 @@ public class AudioEffectsTests
         face.TurnGood();
         Assert.Equal("FaceHappy", face.faceRenderer.materials[1].mainTexture.name);
 
-        Lobby();
-        var runner = Get<PlayerManager>().transform;
-        Assert.True(Find("Sparkles").GetComponent<ParticleSystem>().isPaused);
-        Assert.Same(runner, Find("LobbyCam").GetComponent<CinemachineVirtualCamera>().Follow);
-        Assert.False(Find("LobbyCam").GetComponent<CamSelector>());
-        Assert.Contains(Find("Floor").GetComponent<MeshFilter>().sharedMesh.name, new[] { "FloorA", "FloorB" });
-
-        Steps.ToLevel();
+        Enter(false, () =>
+        {
+            Assert.True(Find("Sparkles").GetComponent<ParticleSystem>().isPaused);
+            Assert.Same(Runner, Find("LobbyCam").GetComponent<CinemachineVirtualCamera>().Follow);
+            Assert.False(Find("LobbyCam").GetComponent<CamSelector>());
+            Assert.Contains(Find("Floor").GetComponent<MeshFilter>().sharedMesh.name, new[] { "FloorA", "FloorB" });
+        });
         Assert.True(Find("Sparks").GetComponent<ParticleSystem>().isPaused);
         var tiles = EngineHost.AllObjects().Where(o => o.name == "FloorTile").ToList();
         Assert.Equal(5, tiles.Count);
@@ -127,7 +119,7 @@ public class AudioEffectsTests
         Assert.InRange(light.intensity, 0.95f, 0.9999f);
         Frames(10);
         Do("release <Keyboard>/space");
-        Until(() => runner.GetComponent<PlayerLocomotion>().isGrounded && !runner.GetComponent<Animator>().GetBool("isJumping"));
+        Until(() => Runner.GetComponent<PlayerLocomotion>().isGrounded && !Runner.GetComponent<Animator>().GetBool("isJumping"));
         Frames(2);
         Assert.Equal(5f, flame.main.startSpeed.constant, 3);
         Assert.Equal(10f, sparks.emission.rateOverTime.constant, 3);

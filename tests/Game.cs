@@ -105,6 +105,15 @@ public static class Game
         }
     }
 
+    // How many times the line was printed.
+    public static int Count(string line)
+    {
+        lock (Lines)
+        {
+            return Lines.Count(l => l == line);
+        }
+    }
+
     public static bool PrintedStart(string start)
     {
         lock (Lines)

@@ -18,6 +18,7 @@ public static class Level
     public static NetworkPlayer Me => Gm.activePlayer;
     public static GameState State => Gm.GameState;
     public static Transform Runner => Me.runnerTransform;
+    public static MacGuffinBehaviour MacGuffin => Get<MacGuffinBehaviour>();
 
     public static void Enter(bool builder, Action lobby = null)
     {
@@ -48,6 +49,14 @@ public static class Level
     public static void Run()
     {
         Until(() => State == GameState.Running);
+    }
+
+    // The local runner walks off the course into the water.
+    public static void Drown()
+    {
+        Do("press <Keyboard>/d");
+        Until(() => Me.PlayerType == PlayerType.Spectator);
+        Do("release <Keyboard>/d");
     }
 
     // A second runner as a bare client: joins, claims a colour, makes its networked player and

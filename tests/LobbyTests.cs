@@ -6,6 +6,7 @@ using Photon.Pun;
 using UnityEngine;
 using Xunit;
 using static Game;
+using static Level;
 
 public class LobbyTests
 {
@@ -118,7 +119,7 @@ public class LobbyTests
         raw.MoveRunner(-3, 0, 4);
         Until(() => Text("ReadyCount") == "2/2");
         Frames(1);
-        Assert.Equal(2, Lines.Count(l => l == "[text] LobbyStatus: Spiel startet in: 3"));
+        Assert.Equal(2, Count("[text] LobbyStatus: Spiel startet in: 3"));
     }
 
     // The colour slots: a claim refused because another player took the slot first is tried again
@@ -158,11 +159,10 @@ public class LobbyTests
         Lobby();
         var game = GameManager.Instance;
         var network = Net;
-        Do("press <Keyboard>/escape");
-        Do("release <Keyboard>/escape");
+        Press("<Keyboard>/escape");
         Do("click Leave");
         Until(() => Scene == "ShowcaseScene" && Find("QuickPlay"));
-        Assert.Equal(2, Lines.Count(l => l == "[text] ConnectionText: VERBUNDEN"));
+        Assert.Equal(2, Count("[text] ConnectionText: VERBUNDEN"));
         Assert.Same(game, GameManager.Instance);
         Assert.Same(network, Net);
         Assert.Equal(GameState.Menu, game.GameState);

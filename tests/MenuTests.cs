@@ -162,7 +162,7 @@ public class MenuTests
         Net.OnButtonCreateRoom();
         Net.OnButtonJoinRoom(null);
         Net.OnButtonLeaveRoom();
-        Assert.Equal(4, Lines.Count(l => l == "Keine Verbindung!"));
+        Assert.Equal(4, Count("Keine Verbindung!"));
 
         Lobby();
         var room = PhotonNetwork.CurrentRoom.Name;
@@ -170,7 +170,7 @@ public class MenuTests
         Net.OnButtonCreateRoom();
         Net.OnButtonJoinRoom(null);
         Frames(10);
-        Assert.Equal(3, Lines.Count(l => l == "Du bist bereits in einem Spiel!"));
+        Assert.Equal(3, Count("Du bist bereits in einem Spiel!"));
         Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
     }
 }

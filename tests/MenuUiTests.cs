@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game;
+using static Level;
 
 public class MenuUiTests
 {
@@ -17,21 +18,21 @@ public class MenuUiTests
     {
         Start();
         Assert.NotNull(Find("Hamburger"));
-        Steps.Key("escape");
+        Press("<Keyboard>/escape");
         Assert.True(Find("MainPanel") && Find("Exit") && !Find("Leave") && !Find("Hamburger"));
-        Steps.Key("escape");
+        Press("<Keyboard>/escape");
         Assert.True(!Find("MenuContainer") && Find("Hamburger"));
 
         Lobby();
         var runner = Get<PlayerManager>().transform;
         Assert.Null(Find("Hamburger"));
-        Steps.Key("escape");
+        Press("<Keyboard>/escape");
         Assert.True(Find("Leave") && !Find("Exit"));
         Do("press <Keyboard>/w");
         Frames(10);
         Do("release <Keyboard>/w");
         Assert.Equal(0f, runner.position.z, 2);
-        Steps.Key("escape");
+        Press("<Keyboard>/escape");
         Assert.Null(Find("MenuContainer"));
         Do("press <Keyboard>/w");
         Frames(10);
@@ -58,11 +59,11 @@ public class MenuUiTests
             Do("click Back");
             Assert.True(Find("MainPanel") && !Find(panel), panel);
             Do("click " + button);
-            Steps.Key("escape");
+            Press("<Keyboard>/escape");
             Assert.True(Find("MainPanel") && !Find(panel), panel);
         }
 
-        Steps.Key("escape");
+        Press("<Keyboard>/escape");
         Assert.True(!Find("MenuContainer") && Find("Hamburger"));
         Assert.False(PrintedStart("[error]"));
     }
@@ -121,9 +122,7 @@ public class MenuUiTests
         Assert.Equal("cursorIdle", Cursor.texture.name);
         Assert.Equal(rest, Find("JoinBackground").transform.localPosition.x);
 
-        Lobby();
-        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
-        Steps.ToLevel();
+        Enter(false, () => Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None));
         Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
     }
 
@@ -133,15 +132,12 @@ public class MenuUiTests
     [Fact]
     public void LevelPauseAndCursorByRole()
     {
-        Lobby();
-        Steps.ToLevel();
+        Enter(false);
         var player = GameManager.Instance.activePlayer;
-        Steps.Key("escape");
-        Frames(1);
+        Press("<Keyboard>/escape");
         Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
         Assert.True(player.GetComponentInChildren<PlayerManager>().stopMovement);
-        Steps.Key("escape");
-        Frames(1);
+        Press("<Keyboard>/escape");
         Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
         Assert.False(player.GetComponentInChildren<PlayerManager>().stopMovement);
 
@@ -154,13 +150,12 @@ public class MenuUiTests
         Frames(5);
         var z = cam.position.z;
         Assert.True(z > 50);
-        Steps.Key("escape");
+        Press("<Keyboard>/escape");
         Frames(5);
         Assert.Equal(z, cam.position.z, 2);
         Assert.False(grid.canInteract);
         Do("release <Keyboard>/d");
-        Steps.Key("escape");
-        Frames(1);
+        Press("<Keyboard>/escape");
         Assert.True(grid.canInteract);
         Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
         Do("press <Keyboard>/d");
@@ -172,11 +167,9 @@ public class MenuUiTests
         Frames(2);
         Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
         player.SetRole(PlayerType.Spectator);
-        Steps.Key("escape");
-        Frames(1);
+        Press("<Keyboard>/escape");
         Assert.True(Cursor.visible);
-        Steps.Key("escape");
-        Frames(1);
+        Press("<Keyboard>/escape");
         Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
     }
 }

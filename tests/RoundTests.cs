@@ -8,8 +8,6 @@ using static Level;
 
 public class RoundTests
 {
-    private static MacGuffinBehaviour MacGuffin => Get<MacGuffinBehaviour>();
-
     // Steps frames until the state is reached and returns how many it took.
     private static int FramesUntil(GameState state)
     {
@@ -22,14 +20,6 @@ public class RoundTests
 
         Assert.Equal(state, State);
         return frames;
-    }
-
-    // The local runner walks off the course into the water.
-    private static void Drown()
-    {
-        Do("press <Keyboard>/d");
-        Until(() => Me.PlayerType == PlayerType.Spectator);
-        Do("release <Keyboard>/d");
     }
 
     // Job 16: the runners' win adds their point, "GESICHERT" with the score rolling and

@@ -11,16 +11,6 @@ using static Level;
 
 public class RunTests
 {
-    private static int Count(string line)
-    {
-        lock (Lines)
-        {
-            return Lines.Count(l => l == line);
-        }
-    }
-
-    private static MacGuffinBehaviour MacGuffin => Get<MacGuffinBehaviour>();
-
     // Job 11: in the run the builder clicks a flame: it fires with its linked neighbour, the outline
     // shows the cooldown, and a click in the cooldown does nothing (killing: RemoteTrapsPushAndKill).
     [Fact]
@@ -136,9 +126,7 @@ public class RunTests
         {
             Assert.Equal(3, Gm.allPlayers.Count(p => p.PlayerType == PlayerType.Runner));
             Run();
-            Do("press <Keyboard>/d");
-            Until(() => Me.PlayerType == PlayerType.Spectator);
-            Do("release <Keyboard>/d");
+            Drown();
             Assert.Equal(Faces.FaceType.Dead, Runner.GetComponent<Faces>().ActiveFace);
             Assert.True(Printed("[audio] explosion"));
             Assert.NotNull(Find("SpectatorCam"));

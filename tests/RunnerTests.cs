@@ -4,27 +4,7 @@ using Deathrun;
 using UnityEngine;
 using Xunit;
 using static Game;
-
-// Steps these tests share: a key tap and the way from the lobby into Level1.
-public static class Steps
-{
-    public static void Key(string key)
-    {
-        Do("press <Keyboard>/" + key);
-        Do("release <Keyboard>/" + key);
-    }
-
-    // From a lobby of this client alone: onto the first pad, the countdown, then the level loaded
-    // (this client the runner, build time running).
-    public static void ToLevel()
-    {
-        Do("press <Keyboard>/w");
-        Until(() => Printed("[text] ReadyCount: 1/1"));
-        Do("release <Keyboard>/w");
-        Until(() => Scene == "Level1" && Find("UIRunner"));
-        Frames(5);
-    }
-}
+using static Level;
 
 public class RunnerTests
 {
@@ -34,12 +14,12 @@ public class RunnerTests
     [Fact]
     public void RunnerRunsFliesAndWaves()
     {
-        Lobby();
-        Steps.ToLevel();
+        Enter(false);
         var runner = Get<PlayerLocomotion>();
         var body = runner.GetComponent<Rigidbody>();
         var animator = runner.GetComponent<Animator>();
         var faces = runner.GetComponent<Faces>();
+        var movementSound = runner.GetComponent<RigidbodySound>().movementBase;
         var fuelUi = Find("Fuel").GetComponent<CanvasGroup>();
         var bar = (RectTransform) Find("FuelBar").transform;
 
@@ -51,7 +31,7 @@ public class RunnerTests
         Assert.True(body.velocity.x > 4 && Math.Abs(body.velocity.z) < 0.1f, "W: " + body.velocity);
         Assert.InRange(runner.transform.eulerAngles.y, 85, 95);
         Assert.True(animator.GetFloat("Vertical") > 0.9f);
-        Assert.InRange(runner.movementBase.pitch, 1.15f, 1.3f);
+        Assert.InRange(movementSound.pitch, 1.15f, 1.3f);
         Do("release <Keyboard>/w");
         Do("press <Keyboard>/d");
         Frames(20);
@@ -79,7 +59,7 @@ public class RunnerTests
         Assert.InRange(runner.currentFuel, 0.09f, 0.11f);
         Frames(10);
         Assert.Equal(1f, fuelUi.alpha);
-        Assert.True(runner.movementBase.pitch > 1.3f);
+        Assert.True(movementSound.pitch > 1.3f);
         Assert.True(runner.currentFuel <= 0);
         Assert.Equal(434f, bar.sizeDelta.y);
         Do("release <Keyboard>/space");
