@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, AllViaServer }
+    public enum RpcTarget { All, Others, AllViaServer }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute
