@@ -101,13 +101,6 @@ namespace UnityEngine
         internal static Object Instantiate(Object original, Transform parent, (Vector3 Pos, Quaternion Rot)? pose, Action<GameObject> beforeAwake)
         {
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            if (!(original is GameObject) && !(original is Component))
-            {
-                Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, map, 0);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
             Transform source = original is GameObject g ? g.transform : ((Component)original).transform;
             GameObject root = Clone(source, parent, map);
             root.name = source.name + "(Clone)";
@@ -115,11 +108,6 @@ namespace UnityEngine
             {
                 root.transform.position = pose.Value.Pos;
                 root.transform.rotation = pose.Value.Rot;
-            }
-            else if (parent == null)
-            {
-                root.transform.position = source.position;
-                root.transform.rotation = source.rotation;
             }
             foreach (KeyValuePair<Object, Object> pair in map)
             {

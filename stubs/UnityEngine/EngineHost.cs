@@ -72,7 +72,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<Component> AllComponents = new List<Component>();
         internal static readonly List<Coroutine> Routines = new List<Coroutine>();
-        internal static readonly List<(Object Obj, float At)> PendingDestroys = new List<(Object, float)>();
+        internal static readonly List<Object> PendingDestroys = new List<Object>();
         internal static readonly List<Action>[] Stages = Enumerable.Range(0, 5).Select(_ => new List<Action>()).ToArray();
         private static readonly Dictionary<(Type, string), MethodInfo> _messages = new Dictionary<(Type, string), MethodInfo>();
         private static List<GameObject> _built;
@@ -116,10 +116,10 @@ namespace UnityEngine
             return _messages[(type, name)] = m;
         }
 
-        internal static bool Send(Component c, string name, object arg = null)
+        internal static void Send(Component c, string name, object arg = null)
         {
             MethodInfo m = Message(c.GetType(), name);
-            if (m == null) return false;
+            if (m == null) return;
             try
             {
                 object r = m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { arg });
@@ -129,7 +129,6 @@ namespace UnityEngine
             {
                 Debug.LogException(ex.InnerException);
             }
-            return true;
         }
 
         private static bool Running(Component c) => !c.Destroyed && c.Owner.Live && c.EnabledSelf && c.Owner.activeInHierarchy;
@@ -236,7 +235,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void DestroyLater(Object obj, float at) => PendingDestroys.Add((obj, at));
+        internal static void DestroyLater(Object obj) => PendingDestroys.Add(obj);
 
         internal static void DestroyNow(Object obj)
         {
@@ -336,12 +335,11 @@ namespace UnityEngine
             Each("LateUpdate");
             RunStage(FrameStage.AfterLateUpdate);
             RunCoroutines(true);
-            while (true)
+            while (PendingDestroys.Count > 0)
             {
-                var due = PendingDestroys.Where(p => p.At <= Time.time + 1e-4f).ToArray();
-                if (due.Length == 0) break;
-                PendingDestroys.RemoveAll(p => p.At <= Time.time + 1e-4f);
-                foreach ((Object obj, float _) in due) DestroyNow(obj);
+                Object[] due = PendingDestroys.ToArray();
+                PendingDestroys.Clear();
+                foreach (Object obj in due) DestroyNow(obj);
             }
             Time.frameCount++;
             Time.time = Time.frameCount * 0.02f;

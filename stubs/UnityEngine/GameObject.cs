@@ -16,24 +16,15 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => ActiveSelf;
         public bool activeInHierarchy => ActiveSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(_transform.root.gameObject.SceneHandle);
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name, params Type[] components)
         {
             NameField = name;
             _transform = (Transform)Engine.Attach(this, Array.IndexOf(components, typeof(RectTransform)) >= 0 ? typeof(RectTransform) : typeof(Transform));
             Engine.Register(this);
-            foreach (Type t in components)
-            {
-                if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
-            }
         }
 
         public bool CompareTag(string tag) => this.tag == tag;
@@ -47,13 +38,11 @@ namespace UnityEngine
             if (value && parentActive && Live) Engine.Activate(this);
         }
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-
-        public Component AddComponent(Type type)
+        public T AddComponent<T>() where T : Component
         {
-            Component c = Engine.Attach(this, type);
+            Component c = Engine.Attach(this, typeof(T));
             if (Live && activeInHierarchy) Engine.Wake(c);
-            return c;
+            return (T)c;
         }
 
         public T GetComponent<T>()
@@ -64,8 +53,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public Component GetComponent(Type type) => Components.FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponents<T>() => Components.OfType<T>().ToArray();
 
@@ -91,38 +78,29 @@ namespace UnityEngine
             foreach (Transform child in t.Children) Collect(child, list, includeInactive);
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>()
         {
             for (Transform t = _transform; t != null; t = t.parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                if (!t.gameObject.activeInHierarchy) continue;
                 T c = t.gameObject.GetComponent<T>();
                 if (c != null) return c;
             }
             return default;
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        // Calls the message on each script of this object, as SendMessage with DontRequireReceiver.
+        internal void SendMessage(string methodName, object value)
         {
-            bool received = false;
             if (!activeInHierarchy) return;
             foreach (Component c in Components.ToArray())
             {
-                if (c is MonoBehaviour && !c.Destroyed) received |= Engine.Send(c, methodName, value);
+                if (c is MonoBehaviour && !c.Destroyed) Engine.Send(c, methodName, value);
             }
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
-        public static GameObject Find(string name)
-        {
-            string[] parts = name.TrimStart('/').Split('/', 2);
-            foreach (GameObject go in Engine.Objects)
-            {
-                if (!go.Live || go.NameField != parts[0] || !go.activeInHierarchy || (name.StartsWith("/") && go._transform.parent != null)) continue;
-                Transform t = parts.Length > 1 ? go._transform.Find(parts[1]) : go._transform;
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-            }
-            return null;
-        }
+        // The scripts only look up active roots by "/Name".
+        public static GameObject Find(string name) =>
+            Engine.Objects.FirstOrDefault(go => go.Live && go._transform.parent == null && "/" + go.NameField == name && go.activeInHierarchy);
     }
 }

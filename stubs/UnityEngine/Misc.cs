@@ -29,11 +29,7 @@ namespace UnityEngine
         public static void Quit() => EngineHost.QuitRequested = true;
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { Owner = owner; Routine = routine; }
         internal MonoBehaviour Owner;
@@ -45,17 +41,17 @@ namespace UnityEngine
         internal Func<bool> Predicate;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
-    public sealed class WaitUntil : YieldInstruction
+    public sealed class WaitUntil
     {
         internal readonly Func<bool> Predicate;
         public WaitUntil(Func<bool> predicate) { Predicate = predicate; }
@@ -77,7 +73,6 @@ namespace UnityEngine
     public sealed class SpaceAttribute : Attribute
     {
         public SpaceAttribute() { }
-        public SpaceAttribute(float height) { }
     }
 
     public sealed class TooltipAttribute : Attribute
@@ -92,7 +87,6 @@ namespace UnityEngine
 
     public sealed class ColorUsageAttribute : Attribute
     {
-        public ColorUsageAttribute(bool showAlpha) { }
         public ColorUsageAttribute(bool showAlpha, bool hdr) { }
     }
 
@@ -104,8 +98,7 @@ namespace UnityEngine
 
     public sealed class CreateAssetMenuAttribute : Attribute
     {
-        public string fileName, menuName;
-        public int order;
+        public string menuName;
     }
 
     public static class Gizmos

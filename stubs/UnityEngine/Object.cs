@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's Object, Component, Behaviour, MonoBehaviour and ScriptableObject, written for this project's scripts.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -31,8 +30,7 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !(o is null) && !o.Destroyed;
 
-        public static void Destroy(Object obj) => Destroy(obj, 0);
-        public static void Destroy(Object obj, float t) { if (obj) Engine.DestroyLater(obj, Time.time + t); }
+        public static void Destroy(Object obj) { if (obj) Engine.DestroyLater(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -46,7 +44,6 @@ namespace UnityEngine
             go.SceneHandle = SceneManagement.SceneManager.DontDestroyHandle;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Copier.Instantiate(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copier.Instantiate(original, parent, null, null);
     }
 
@@ -57,18 +54,14 @@ namespace UnityEngine
 
         public GameObject gameObject => Owner;
         public Transform transform => Owner.transform;
-        public string tag { get => Owner.tag; set => Owner.tag = value; }
         public bool CompareTag(string tag) => Owner.CompareTag(tag);
         internal virtual bool EnabledSelf => true;
 
         public T GetComponent<T>() => Owner.GetComponent<T>();
-        public Component GetComponent(Type type) => Owner.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => Owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => Owner.GetComponentInParent<T>(includeInactive);
+        public T GetComponentInParent<T>() => Owner.GetComponentInParent<T>();
         public T[] GetComponents<T>() => Owner.GetComponents<T>();
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            Owner.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -105,21 +98,16 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.Stop(routine); }
-        public void StopCoroutine(IEnumerator routine) => Engine.StopWhere(c => c.Routine == routine);
         public void StopAllCoroutines() => Engine.StopWhere(c => c.Owner == this);
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
+        public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            var so = (T)Activator.CreateInstance(typeof(T), true);
             Copier.ApplyDefaults(so);
             return so;
         }
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

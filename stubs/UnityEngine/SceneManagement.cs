@@ -4,7 +4,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -13,11 +13,6 @@ namespace UnityEngine.SceneManagement
         private SceneManager.Entry Info => SceneManager.Get(Handle);
         public string name => Info?.Name;
         public string path => Info?.Path;
-        public int buildIndex => Info?.Index ?? -1;
-        public static bool operator ==(Scene a, Scene b) => a.Handle == b.Handle;
-        public static bool operator !=(Scene a, Scene b) => a.Handle != b.Handle;
-        public override bool Equals(object o) => o is Scene s && s.Handle == Handle;
-        public override int GetHashCode() => Handle;
     }
 
     public static class SceneManager
@@ -25,12 +20,11 @@ namespace UnityEngine.SceneManagement
         internal sealed class Entry
         {
             public string Name, Path;
-            public int Index;
             public System.Action Build;
         }
 
         internal const int DontDestroyHandle = -1;
-        private static readonly Entry _dontDestroy = new Entry { Name = "DontDestroyOnLoad", Path = "", Index = -1 };
+        private static readonly Entry _dontDestroy = new Entry { Name = "DontDestroyOnLoad", Path = "" };
         private static readonly List<Entry> _scenes = new List<Entry>();
         internal static int Active;
         internal static int Pending;
@@ -41,7 +35,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Register(string name, string path, System.Action build)
         {
-            _scenes.Add(new Entry { Name = name, Path = path, Index = _scenes.Count, Build = build });
+            _scenes.Add(new Entry { Name = name, Path = path, Build = build });
         }
 
         public static Scene GetActiveScene() => new Scene(Active);

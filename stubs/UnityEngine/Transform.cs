@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine's Transform and RectTransform (parent/child hierarchy, composed local TRS), written for this project's scripts.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> Children = new List<Transform>();
         private Transform _parent;
@@ -52,9 +51,6 @@ namespace UnityEngine
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
-        public IEnumerator GetEnumerator() => Children.ToArray().GetEnumerator();
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -87,17 +83,7 @@ namespace UnityEngine
             _parent = null;
         }
 
-        public Transform Find(string n)
-        {
-            string[] parts = n.Split('/', 2);
-            foreach (Transform c in Children)
-            {
-                if (c.name != parts[0]) continue;
-                Transform t = parts.Length > 1 ? c.Find(parts[1]) : c;
-                if (t != null) return t;
-            }
-            return null;
-        }
+        public Transform Find(string n) => Children.Find(c => c.name == n);
     }
 
     public class RectTransform : Transform

@@ -15,7 +15,7 @@ namespace UnityEngine
         public List<AnimatorTransition> Transitions = new List<AnimatorTransition>();
         public string DefaultState;
 
-        internal AnimatorState Find(string name) => States.Find(s => s.Name == name || "Base Layer." + s.Name == name);
+        internal AnimatorState Find(string name) => States.Find(s => s.Name == name);
     }
 
     public class AnimatorState
@@ -26,7 +26,7 @@ namespace UnityEngine
         public List<StateMachineBehaviour> Behaviours = new List<StateMachineBehaviour>();
     }
 
-    // From null means any state. Fires on Trigger, or when the bool parameter Bool equals BoolValue,
+    // Fires on Trigger, or when the bool parameter Bool equals BoolValue,
     // or (with neither) when the From state has played its length.
     public class AnimatorTransition
     {
@@ -51,9 +51,8 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string Name;
-        public float normalizedTime { get; internal set; }
 
-        public bool IsName(string name) => Name != null && (Name == name || "Base Layer." + Name == name);
+        public bool IsName(string name) => Name != null && Name == name;
     }
 
     public class Animator : Behaviour
@@ -96,8 +95,7 @@ namespace UnityEngine
             return (int)h;
         }
 
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public void SetBool(int id, bool value) => _values[id] = value ? 1 : 0;
+        public void SetBool(string name, bool value) => _values[StringToHash(name)] = value ? 1 : 0;
         public bool GetBool(string name) => GetFloat(name) != 0;
         public void SetFloat(int id, float value, float dampTime, float deltaTime) => _values[id] = Mathf.Lerp(GetFloat(id), value, dampTime <= 0 ? 1 : deltaTime / (dampTime + deltaTime));
         public float GetFloat(string name) => GetFloat(StringToHash(name));
@@ -110,9 +108,7 @@ namespace UnityEngine
             return Info();
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
-
-        public void Play(string stateName)
+        public void CrossFade(string stateName, float normalizedTransitionDuration)
         {
             Init();
             AnimatorState next = (runtimeAnimatorController as AnimatorController)?.Find(stateName);
@@ -124,11 +120,7 @@ namespace UnityEngine
             Enter(next);
         }
 
-        private AnimatorStateInfo Info() => new AnimatorStateInfo
-        {
-            Name = _state?.Name,
-            normalizedTime = _state == null ? 0 : _time / Mathf.Max(_state.Length, 1e-4f)
-        };
+        private AnimatorStateInfo Info() => new AnimatorStateInfo { Name = _state?.Name };
 
         private void Init()
         {
@@ -162,7 +154,7 @@ namespace UnityEngine
             _time += dt;
             foreach (AnimatorTransition t in c.Transitions)
             {
-                if (t.From == null ? t.To == _state.Name : t.From != _state.Name)
+                if (t.From != _state.Name)
                 {
                     continue;
                 }

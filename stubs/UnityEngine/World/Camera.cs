@@ -30,13 +30,6 @@ namespace UnityEngine
             Vector3 local = new Vector3((2 * position.x / Screen.width - 1) * tan * aspect, (2 * position.y / Screen.height - 1) * tan, 1);
             return new Ray(transform.TransformPoint(local * nearClipPlane), transform.rotation * local);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return new Vector3((p.x / (p.z * tan * aspect) + 1) * Screen.width / 2, (p.y / (p.z * tan) + 1) * Screen.height / 2, p.z);
-        }
     }
 
     public static class Screen
@@ -65,16 +58,15 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {
         public static bool visible = true;
         public static CursorLockMode lockState;
         public static Texture2D texture;
-        public static Vector2 hotspot;
 
         static Cursor()
         {
@@ -89,7 +81,6 @@ namespace UnityEngine
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
             Cursor.texture = texture;
-            Cursor.hotspot = hotspot;
         }
     }
 
@@ -106,7 +97,7 @@ namespace UnityEngine
 
         public static int GetQualityLevel() => _level;
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => _level = Mathf.Clamp(index, 0, names.Length - 1);
+        public static void SetQualityLevel(int index) => _level = Mathf.Clamp(index, 0, names.Length - 1);
     }
 
     public static class GUIUtility
