@@ -41,6 +41,7 @@ public static class LevelScene
         var controller = builderCam.AddComponent<BuilderCamController>();
         controller.builderCam = builderCam.AddComponent<CinemachineVirtualCamera>();
         controller.builderCam.Priority = 0;
+        View(builderCam, controller);
 
         var music = Assets.Go("Music").AddComponent<PlayIntroLoop>();
         music.introSound = "levelIntro";

@@ -1,4 +1,5 @@
 using Cinemachine;
+using Photon.Pun;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -6,9 +7,10 @@ namespace Deathrun
 {
     /// <summary>
     /// The builder's camera in the level. It moves along the course (world z from trackStart to
-    /// trackEnd) while the builder holds the scroll input, and reports where it is as 0..1.
+    /// trackEnd) while the builder holds the scroll input, and reports where it is as 0..1; the
+    /// copy that scrolls owns the scene view and streams that place to the others' maps.
     /// </summary>
-    public class BuilderCamController : MonoBehaviour
+    public class BuilderCamController : MonoBehaviour, IPunObservable
     {
         public CinemachineVirtualCamera builderCam;
         public float trackStart = 0f;
@@ -44,9 +46,15 @@ namespace Deathrun
 
         private void OnScroll(InputAction.CallbackContext context)
         {
-            // The builder's map is enabled for everyone in the level, so only a builder scrolls.
-            if (GameManager.Instance.activePlayer && GameManager.Instance.activePlayer.IsBuilder)
-                SetScrollDirection(context.ReadValue<float>());
+            // The builder's map is enabled for everyone in the level, so only a builder scrolls,
+            // and not while the pause menu blocks world interaction.
+            if (!GameManager.Instance.activePlayer || !GameManager.Instance.activePlayer.IsBuilder
+                || !GameManager.Instance.InputManager.canInteractWithWorld)
+                return;
+            var view = GetComponent<PhotonView>();
+            if (!view.IsMine)
+                view.TransferOwnership(PhotonNetwork.LocalPlayer);
+            SetScrollDirection(context.ReadValue<float>());
         }
 
         private void OnScrollReleased(InputAction.CallbackContext context)
@@ -68,6 +76,14 @@ namespace Deathrun
             position.z = Mathf.Clamp(position.z + _scrollDirection * scrollSpeed * Time.deltaTime, trackStart, trackEnd);
             transform.position = position;
             currentTrackPos = Mathf.InverseLerp(trackStart, trackEnd, position.z);
+        }
+
+        public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+        {
+            if (stream.IsWriting)
+                stream.SendNext(currentTrackPos);
+            else
+                currentTrackPos = (float) stream.ReceiveNext();
         }
     }
 }

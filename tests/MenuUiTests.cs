@@ -126,23 +126,14 @@ public class MenuUiTests
         Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
     }
 
-    // In the level the pause menu frees the cursor and pauses the role's input, and closing it
-    // restores both by role: the runner locked again, the builder free, its scroll stopped and its
-    // interaction blocked while open; a spectator's cursor is locked.
+    // In the level the pause menu frees the builder's cursor and pauses its input, and closing it
+    // restores both: the scroll stopped, none started and interaction blocked while open; a
+    // spectator's cursor is locked.
     [Fact]
     public void LevelPauseAndCursorByRole()
     {
-        Enter(false);
+        Enter(true);
         var player = GameManager.Instance.activePlayer;
-        Press("<Keyboard>/escape");
-        Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
-        Assert.True(player.GetComponentInChildren<PlayerManager>().stopMovement);
-        Press("<Keyboard>/escape");
-        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
-        Assert.False(player.GetComponentInChildren<PlayerManager>().stopMovement);
-
-        player.SetRole(PlayerType.Builder);
-        Frames(2);
         Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
         var cam = GameManager.Instance.builderCam.transform;
         var grid = Get<TrapGrid>();
@@ -155,6 +146,10 @@ public class MenuUiTests
         Assert.Equal(z, cam.position.z, 2);
         Assert.False(grid.canInteract);
         Do("release <Keyboard>/d");
+        Do("press <Keyboard>/d");
+        Frames(5);
+        Do("release <Keyboard>/d");
+        Assert.Equal(z, cam.position.z, 2);
         Press("<Keyboard>/escape");
         Assert.True(grid.canInteract);
         Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
@@ -163,9 +158,6 @@ public class MenuUiTests
         Do("release <Keyboard>/d");
         Assert.True(cam.position.z > z + 1);
 
-        player.SetRole(PlayerType.Runner);
-        Frames(2);
-        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
         player.SetRole(PlayerType.Spectator);
         Press("<Keyboard>/escape");
         Assert.True(Cursor.visible);

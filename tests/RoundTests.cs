@@ -1,5 +1,7 @@
+using System.Text.Json.Nodes;
 using Deathrun;
 using Deathrun.Data;
+using Photon.Pun;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -85,13 +87,20 @@ public class RoundTests
     }
 
     // Job 17: the progress map shows one marker per runner in its colour, alive or dead, the
-    // MacGuffin marker raised while carried and the UFO slider at the builder camera's place.
+    // MacGuffin marker raised while carried and the UFO slider at the place that the builder's
+    // copy streams once it has taken over the builder camera's view.
     [Fact]
     public void ProgressMapShowsRunnersMacGuffinAndUfo()
     {
-        RawClient cyan = null;
-        Enter(false, () => cyan = Other("Cyan", -3));
+        RawClient cyan = null, builder = null;
+        Enter(false, () =>
+        {
+            cyan = Other("Cyan", -3);
+            builder = new RawClient();
+            builder.Join(PhotonNetwork.CurrentRoom.Name);
+        });
         using (cyan)
+        using (builder)
         {
             Run();
             var markers = Find("Runners").GetComponentsInChildren<UIMapRunner>();
@@ -107,7 +116,14 @@ public class RoundTests
             Do("release <Keyboard>/w");
             Assert.Equal(30, marker.anchoredPosition.y);
             Assert.InRange(markers[0].slider.value, 0.15f, 0.25f);
-            Assert.InRange(Find("UFO").GetComponent<Slider>().value, 0.45f, 0.5f);
+            var ufo = Find("UFO").GetComponent<Slider>();
+            Assert.InRange(ufo.value, 0.45f, 0.5f);
+            var view = Get<BuilderCamController>().GetComponent<PhotonView>().ViewID;
+            builder.Send(new JsonObject { ["op"] = "ev", ["to"] = "others", ["k"] = "own", ["v"] = view, ["o"] = builder.Actor });
+            var place = new JsonArray("a", new JsonArray("f", 0.8f));
+            builder.Send(new JsonObject { ["op"] = "ev", ["to"] = "others", ["k"] = "ser", ["s"] = new JsonArray(new JsonArray(view, place)) });
+            Frames(150);
+            Assert.InRange(ufo.value, 0.78f, 0.8f);
 
             Drown();
             Frames(2);

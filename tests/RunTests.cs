@@ -40,12 +40,19 @@ public class RunTests
         Until(() => Count("[audio] flame") == 4);
     }
 
-    // Job 12: A and D move the builder camera along the course and the UFO slider follows; the hide
-    // button hides the UFO for its active time, then reloads.
+    // Job 12: A and D move the builder camera along the course and the UFO slider follows, and the
+    // camera's place is streamed to the others' maps; the hide button hides the UFO for its active
+    // time, then reloads.
     [Fact]
     public void BuilderCameraScrollsAndUfoHides()
     {
-        Enter(true);
+        RawClient other = null;
+        Enter(true, () =>
+        {
+            other = new RawClient();
+            other.Join(PhotonNetwork.CurrentRoom.Name);
+        });
+        using var _ = other;
         Run();
         var ufo = Find("UFO").GetComponent<Slider>();
         Do("press <Keyboard>/d");
@@ -54,6 +61,9 @@ public class RunTests
         Frames(100);
         Assert.InRange(Camera.main.transform.position.z, 69, 71);
         Assert.InRange(ufo.value, 0.65f, 0.71f);
+        var view = Get<BuilderCamController>().GetComponent<PhotonView>().ViewID;
+        var streamed = other.Find("ev", m => (string)m["k"] == "ser" && m["s"].AsArray().Any(e => (int)e[0] == view));
+        Assert.InRange((float)streamed["s"].AsArray().First(e => (int)e[0] == view)[1][1][1], 0.69f, 0.71f);
         Do("press <Keyboard>/a");
         Frames(25);
         Do("release <Keyboard>/a");
