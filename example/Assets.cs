@@ -140,6 +140,7 @@ public static class Assets
         var visuals = go.AddComponent<UIButton>();
         visuals.background = Ui(name + "Background", go).AddComponent<Image>();
         visuals.backgroundStartPosition = -200;
+        visuals.background.rectTransform.localPosition = new Vector3(visuals.backgroundStartPosition, 0, 0);
         visuals.buttonText = Text(go, name + "Text", label);
         var sound = go.AddComponent<Deathrun.Audio.PlaySFX>();
         sound.effectName = "click1";

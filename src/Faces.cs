@@ -20,18 +20,35 @@ namespace Deathrun
         public int faceMaterialIndex = 1;
         // One texture per FaceType, in the order of the enum.
         public Texture2D[] faceTextures;
-        public bool dead;
 
         private FaceType _activeFace;
+        private bool _dead;
+
+        // While dead is set the dead face shows, whatever face is asked for; once it is cleared,
+        // the face asked for last shows again.
+        public bool dead
+        {
+            get => _dead;
+            set
+            {
+                _dead = value;
+                ShowFace();
+            }
+        }
 
         public FaceType ActiveFace
         {
-            get => _activeFace;
+            get => _dead ? FaceType.Dead : _activeFace;
             set
             {
                 _activeFace = value;
-                faceRenderer.materials[faceMaterialIndex].mainTexture = faceTextures[(int) value];
+                ShowFace();
             }
+        }
+
+        private void ShowFace()
+        {
+            faceRenderer.materials[faceMaterialIndex].mainTexture = faceTextures[(int) ActiveFace];
         }
     }
 }

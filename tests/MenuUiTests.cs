@@ -103,6 +103,7 @@ public class MenuUiTests
         Frames(1);
         Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
         Assert.Equal("cursorIdle", Cursor.texture.name);
+        Assert.Equal(-200f, Find("QuickPlayBackground").transform.localPosition.x, 2);
         Do("hover QuickPlay");
         Frames(20);
         Assert.Equal("cursorActive", Cursor.texture.name);

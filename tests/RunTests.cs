@@ -119,9 +119,10 @@ public class RunTests
         Assert.InRange(MacGuffin.transform.position.z, 91, 93);
     }
 
-    // Job 15: the local runner falls into the water: dead face, explosion, spectator; the dead
-    // panel names the watched runner, the switch key cycles the living ones; when the other two
-    // die on their clients, no runner is left and the builders win.
+    // Job 15: the local runner falls into the water, the jetpack firing: dead face (kept through
+    // the fall until the next round's respawn), explosion, spectator; the dead panel names the
+    // watched runner, the switch key cycles the living ones; when the other two die on their
+    // clients, no runner is left and the builders win.
     [Fact]
     public void DeadRunnerSpectates()
     {
@@ -136,8 +137,14 @@ public class RunTests
         {
             Assert.Equal(3, Gm.allPlayers.Count(p => p.PlayerType == PlayerType.Runner));
             Run();
-            Drown();
-            Assert.Equal(Faces.FaceType.Dead, Runner.GetComponent<Faces>().ActiveFace);
+            var face = Runner.GetComponent<Faces>().faceRenderer.materials[1];
+            Do("press <Keyboard>/d");
+            Until(() => Runner.position.y < -7);
+            Do("press <Keyboard>/space");
+            Until(() => Me.PlayerType == PlayerType.Spectator);
+            Do("release <Keyboard>/space");
+            Do("release <Keyboard>/d");
+            Assert.Equal("FaceDead", face.mainTexture.name);
             Assert.True(Printed("[audio] explosion"));
             Assert.NotNull(Find("SpectatorCam"));
             Assert.Equal(GameState.Running, State);
@@ -152,6 +159,10 @@ public class RunTests
             Assert.Equal(GameState.Running, State);
             Rpc(green, green.Actor * 1000 + 1, "NetworkedPlayerDied");
             Until(() => State == GameState.BuilderWon);
+            Assert.Equal("FaceDead", face.mainTexture.name);
+            Until(() => State == GameState.BuildTime);
+            Frames(2);
+            Assert.Equal("FaceNeutral", face.mainTexture.name);
         }
     }
 
