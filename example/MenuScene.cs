@@ -158,6 +158,7 @@ public static class MenuScene
         foreach (KeyRebinding.PlayerActions action in Enum.GetValues(typeof(KeyRebinding.PlayerActions)))
         {
             var row = Assets.Ui("Rebind" + action + "Row", manager.settingsMenu).AddComponent<KeyRebinding>();
+            row.targetAction = action;
             row.bindingText = Assets.Text(row.gameObject, "Rebind" + action + "Key");
             row.button = Assets.Button(row.gameObject, "Rebind" + action, "", row.StartRebinding);
         }

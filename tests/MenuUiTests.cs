@@ -68,13 +68,15 @@ public class MenuUiTests
         Assert.False(PrintedStart("[error]"));
     }
 
-    // Job 19: the volume sliders set the mixer in decibels, quality and fullscreen apply, a
-    // rebinding row waits for input.
+    // Job 19: the volume sliders set the mixer in decibels, quality and fullscreen apply; a
+    // rebinding row shows its key, waits for input, and the next key pressed drives the action in
+    // place of the old one.
     [Fact]
     public void SettingsApply()
     {
-        Start();
-        Do("click Hamburger");
+        Lobby();
+        var runner = Get<PlayerManager>().transform;
+        Press("<Keyboard>/escape");
         Do("click Settings");
         Frames(1);
         Do("set MasterVolume 0.1");
@@ -90,8 +92,22 @@ public class MenuUiTests
         Assert.Equal(0, QualitySettings.GetQualityLevel());
         Do("set Fullscreen false");
         Assert.False(Screen.fullScreen);
-        Do("click RebindJUMP");
-        Assert.Equal("WARTE AUF EINGABE", Text("RebindJUMPKey"));
+
+        Assert.Equal("W", Text("RebindFORWARDKey"));
+        Do("click RebindFORWARD");
+        Assert.Equal("WARTE AUF EINGABE", Text("RebindFORWARDKey"));
+        Press("<Keyboard>/u");
+        Assert.Equal("U", Text("RebindFORWARDKey"));
+        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape");
+        Do("press <Keyboard>/w");
+        Frames(10);
+        Do("release <Keyboard>/w");
+        Assert.Equal(0f, runner.position.z, 2);
+        Do("press <Keyboard>/u");
+        Frames(10);
+        Do("release <Keyboard>/u");
+        Assert.True(runner.position.z > 0.3f);
     }
 
     // Job 20: a free cursor in the menu and lobby, hidden and locked for the runner; the hover

@@ -34,6 +34,8 @@ namespace Deathrun.UI
             // Caches the shared PlayerControls, so GameManager and its InputManager must exist by
             // Start.
             _playerControls = GameManager.Instance.InputManager.PlayerControls;
+            _inputAction = InputActionReference.Create(TargetInputAction());
+            bindingText.text = _inputAction.action.GetBindingDisplayString(BindingIndex);
         }
 
         public void StartRebinding()
@@ -41,6 +43,40 @@ namespace Deathrun.UI
             // This prompt replaces the binding label until something writes it again.
             bindingText.text = "WARTE AUF EINGABE";
             
+            // Only a disabled action is rebound; it is enabled again afterwards if it was, so its
+            // map stays as it was.
+            var action = _inputAction.action;
+            var wasEnabled = action.enabled;
+            action.Disable();
+            action.PerformInteractiveRebinding(BindingIndex)
+                .WithControlsExcluding("<Mouse>")
+                .OnComplete(operation =>
+                {
+                    operation.Dispose();
+                    if (wasEnabled)
+                        action.Enable();
+                    bindingText.text = action.GetBindingDisplayString(BindingIndex);
+                })
+                .Start();
         }
+
+        private InputAction TargetInputAction()
+        {
+            switch (targetAction)
+            {
+                case PlayerActions.JUMP:
+                    return _playerControls.PlayerMovement.Jump;
+                case PlayerActions.THROW:
+                    return _playerControls.PlayerMovement.Interact;
+                case PlayerActions.WAVING:
+                    return _playerControls.PlayerMovement.Hello;
+                default:
+                    return _playerControls.PlayerMovement.Movement;
+            }
+        }
+
+        // FORWARD to RIGHT are the parts of the movement composite (binding 0) in its order up,
+        // down, left, right; the other actions have a single binding.
+        private int BindingIndex => targetAction <= PlayerActions.RIGHT ? (int) targetAction + 1 : 0;
     }
 }

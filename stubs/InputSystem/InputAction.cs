@@ -117,6 +117,46 @@ namespace UnityEngine.InputSystem
 
         internal bool Reads(string path) => Bindings.Exists(b => b.Path == path || b.Parts.ContainsValue(path));
 
+        // Binding indices count as the engine's do: each binding, a composite followed by its parts.
+        private (Binding Binding, string Part) At(int bindingIndex)
+        {
+            int i = 0;
+            foreach (Binding b in Bindings)
+            {
+                if (i++ == bindingIndex)
+                {
+                    return (b, null);
+                }
+                foreach (string part in b.Parts.Keys)
+                {
+                    if (i++ == bindingIndex)
+                    {
+                        return (b, part);
+                    }
+                }
+            }
+            throw new ArgumentOutOfRangeException(nameof(bindingIndex));
+        }
+
+        internal string PathAt(int bindingIndex)
+        {
+            (Binding b, string part) = At(bindingIndex);
+            return part == null ? b.Path : b.Parts[part];
+        }
+
+        internal void Override(int bindingIndex, string path)
+        {
+            (Binding b, string part) = At(bindingIndex);
+            if (part == null)
+            {
+                b.Path = path;
+            }
+            else
+            {
+                b.Parts[part] = path;
+            }
+        }
+
         private void Fire(Action<CallbackContext> handlers) => handlers?.Invoke(new CallbackContext(_value));
 
         // A button counts as pressed from half way; values count when not zero.
@@ -213,5 +253,75 @@ namespace UnityEngine.InputSystem
 
     public class InputActionReference : ScriptableObject
     {
+        public InputAction action { get; private set; }
+
+        public void Set(InputAction action) => this.action = action;
+
+        public static InputActionReference Create(InputAction action)
+        {
+            InputActionReference reference = CreateInstance<InputActionReference>();
+            reference.Set(action);
+            return reference;
+        }
+    }
+
+    public static class InputActionRebindingExtensions
+    {
+        public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex) =>
+            new RebindingOperation(action, bindingIndex);
+
+        // The control's name as the binding's path ends, capitalized ("<Keyboard>/space" shows "Space").
+        public static string GetBindingDisplayString(this InputAction action, int bindingIndex)
+        {
+            string path = action.PathAt(bindingIndex);
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            return char.ToUpperInvariant(name[0]) + name.Substring(1);
+        }
+
+        // Once started, the next button pressed that no excluded path starts becomes the binding's path.
+        public sealed class RebindingOperation : IDisposable
+        {
+            private readonly InputAction _action;
+            private readonly int _bindingIndex;
+            private readonly List<string> _excluded = new List<string>();
+            private Action<RebindingOperation> _onComplete;
+
+            internal RebindingOperation(InputAction action, int bindingIndex)
+            {
+                _action = action;
+                _bindingIndex = bindingIndex;
+            }
+
+            public RebindingOperation WithControlsExcluding(string path)
+            {
+                _excluded.Add(path.ToLowerInvariant());
+                return this;
+            }
+
+            public RebindingOperation OnComplete(Action<RebindingOperation> callback)
+            {
+                _onComplete = callback;
+                return this;
+            }
+
+            public RebindingOperation Start()
+            {
+                InputHost.Rebinding.Add(this);
+                return this;
+            }
+
+            public void Dispose() => InputHost.Rebinding.Remove(this);
+
+            internal void Pressed(string path)
+            {
+                if (_excluded.Exists(path.StartsWith))
+                {
+                    return;
+                }
+                InputHost.Rebinding.Remove(this);
+                _action.Override(_bindingIndex, path);
+                _onComplete?.Invoke(this);
+            }
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace UnityEngine.InputSystem
         private static readonly Dictionary<string, Vector2> _controls = new Dictionary<string, Vector2>();
         private static readonly HashSet<string> _fresh = new HashSet<string>();
         internal static readonly List<InputAction> Enabled = new List<InputAction>();
+        internal static readonly List<InputActionRebindingExtensions.RebindingOperation> Rebinding = new List<InputActionRebindingExtensions.RebindingOperation>();
 
         static InputHost()
         {
@@ -23,6 +24,7 @@ namespace UnityEngine.InputSystem
                 Enabled.Clear();
                 _controls.Clear();
                 _fresh.Clear();
+                Rebinding.Clear();
             };
         }
 
@@ -56,7 +58,8 @@ namespace UnityEngine.InputSystem
         }
 
         // Callbacks run at once, on the host's thread, for every enabled action bound to this control
-        // whose value changed (an action re-enabled while its control is held waits for its next change).
+        // whose value changed (an action re-enabled while its control is held waits for its next change);
+        // then a pressed button completes the rebinding operations that wait.
         private static void Set(string path, Vector2 value)
         {
             if (Control(path).Equals(value))
@@ -69,6 +72,13 @@ namespace UnityEngine.InputSystem
                 if (action.enabled && action.Reads(path))
                 {
                     action.Update();
+                }
+            }
+            if (Read(path) is float pressed && pressed >= 0.5f)
+            {
+                foreach (InputActionRebindingExtensions.RebindingOperation operation in Rebinding.ToArray())
+                {
+                    operation.Pressed(path);
                 }
             }
         }
