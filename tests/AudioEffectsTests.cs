@@ -2,7 +2,6 @@ using System.Linq;
 using Cinemachine;
 using Deathrun;
 using Deathrun.Animations.Trailer;
-using Deathrun.MapGrid;
 using UnityEngine;
 using Xunit;
 using static Game;
@@ -71,8 +70,8 @@ public class AudioEffectsTests
     }
 
     // Job 23: rotating props, the ragdoll's thruster, the trailer's face switch, paused particles,
-    // the lobby camera bound to the local runner, random floor tiles, the jetpack glow, a trap
-    // clearing decoration and the water's splash.
+    // the lobby camera bound to the local runner, random floor tiles, the jetpack glow and the
+    // water's splash (a trap clearing decoration: BuilderPlacesTurnsAndRemovesTraps).
     [Fact]
     public void SceneEffects()
     {
@@ -123,12 +122,6 @@ public class AudioEffectsTests
         Frames(2);
         Assert.Equal(5f, flame.main.startSpeed.constant, 3);
         Assert.Equal(10f, sparks.emission.rateOverTime.constant, 3);
-
-        Assert.Equal(2, EngineHost.AllObjects().Count(o => o.name == "Grass"));
-        Get<TrapGrid>().NetworkPlaceTrap(0, 1, 2, 0);
-        Frames(3);
-        var grass = EngineHost.AllObjects().Where(o => o.name == "Grass").ToList();
-        Assert.Equal(56f, Assert.Single(grass).transform.position.z);
 
         Do("press <Keyboard>/d");
         Until(() => Printed("[audio] splash"), 400);

@@ -28,15 +28,15 @@ public class BuildingTests
         Assert.True(Runner.position.z > 7);
     }
 
-    // Job 9: the palette holds the rolled traps (worth up to 110) with name, "n/max" and marks;
-    // hover, select, deselect; an item at 0 is disabled until one of its traps is removed.
+    // Job 9: the palette holds the rolled traps with name, "n/max" and marks (the roll itself:
+    // TrapRollKeepsBudgetAndWeights); hover, select, deselect; an item at 0 is disabled until one
+    // of its traps is removed.
     [Fact]
     public void PaletteOffersTheRolledTraps()
     {
         Enter(true);
         var list = TrapPrefabs.Collection.trapList;
         var items = Items();
-        Assert.InRange(items.Sum(i => list.First(t => t.prefab == i.trapPrefab).value * i.maxValue), 96, 110);
         foreach (var item in items)
         {
             var trap = list.First(t => t.prefab == item.trapPrefab);
@@ -81,7 +81,7 @@ public class BuildingTests
 
     // Job 10 and issue 8: preview and highlight on the tile under the mouse, the wheel turns it and
     // the click places it turned the same way; select, deselect and delete a placed trap; abort;
-    // neighbouring flames link.
+    // neighbouring flames link; a trap placed over decoration clears it.
     [Fact]
     public void BuilderPlacesTurnsAndRemovesTraps()
     {
@@ -135,6 +135,12 @@ public class BuildingTests
         Tile(3, 3);
         Click();
         Assert.Equal(2, Traps().Count);
+
+        Pick(Item("Stacheln"));
+        Tile(1, 2);
+        Click();
+        Frames(2);
+        Assert.Equal(56f, Assert.Single(EngineHost.AllObjects(), o => o.name == "Grass").transform.position.z);
     }
 
     // Blocked places: a two-tile trap is refused where its second tile lies off the grid, on an

@@ -10,7 +10,8 @@ public class ConnectTests
     {
         Start();
         Assert.True(Printed("[text] ConnectionText: Verbindet mit Servern..."));
-        Until(() => Get<UnityEngine.CanvasGroup>() != null && Find("QuickPlay"));
+        Until(() => !Find("Connection"));
+        Assert.Equal(1f, Find("Menu").GetComponent<UnityEngine.CanvasGroup>().alpha);
 
         Start(server: false);
         Until(() => Printed("[text] ConnectionText: Server nicht erreichbar"));

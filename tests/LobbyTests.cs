@@ -91,14 +91,13 @@ public class LobbyTests
         Assert.False(PrintedStart("[error]"));
     }
 
-    // The ready count: AllReady only when every player stands on a pad, NotReady otherwise;
-    // stepping off reopens the room and resets the countdown.
+    // The ready count: NotReady while one player of two stands on a pad (AllReady with both:
+    // ReadyPlayersStartTheGame); stepping off reopens the room and resets the countdown.
     [Fact]
     public void ReadyCountNeedsEveryPlayer()
     {
         Lobby(editor: false);
         using var raw = Joiner();
-        Until(() => Text("ReadyCount") == "0/2");
         WalkOntoPad();
         Until(() => Text("ReadyCount") == "1/2");
         Assert.Equal(GameState.NotReady, GameManager.Instance.GameState);
@@ -106,9 +105,6 @@ public class LobbyTests
         Assert.True(PhotonNetwork.CurrentRoom.IsOpen);
 
         raw.MoveRunner(-3, 0, 4);
-        Until(() => Text("ReadyCount") == "2/2");
-        Assert.Equal(GameState.AllReady, GameManager.Instance.GameState);
-        Until(() => raw.Find("room", m => !(bool)m["open"]) != null);
         Until(() => Text("LobbyStatus") == "Spiel startet in: 2");
 
         raw.MoveRunner(-3, 0, 0);

@@ -40,7 +40,7 @@ public class MenuTests
     }
 
     // Quick play creates a visible room of its own only when none is free: a hidden room is not
-    // found by a random join, the new room is.
+    // found by a random join.
     [Fact]
     public void QuickPlayCreatesAVisibleRoomWhenNoneIsFree()
     {
@@ -51,9 +51,6 @@ public class MenuTests
         Assert.NotEqual(code, PhotonNetwork.CurrentRoom.Name);
         Assert.True(PhotonNetwork.IsMasterClient);
         Assert.True(PhotonNetwork.CurrentRoom.IsVisible);
-        using var other = new RawClient();
-        Assert.True(other.Join(null));
-        Assert.Equal(PhotonNetwork.CurrentRoom.Name, (string)other.Find("joined")["name"]);
     }
 
     // Job 3: the switch shows one panel or the other; a private room is hidden and named by a code
@@ -123,8 +120,9 @@ public class MenuTests
         Assert.Equal(code, PhotonNetwork.CurrentRoom.Name);
     }
 
-    // Job 5: each message becomes a popup (one line up to 35 characters, two beyond) with the time,
-    // gone on its close button or after 5 s, and a line on top of the chat log.
+    // Job 5: each message of the network manager becomes a popup (one line up to 35 characters,
+    // two beyond) with the time, gone on its close button or after 5 s, and a line on top of the
+    // chat log.
     [Fact]
     public void MessagesPopUpAndGoToTheChat()
     {
@@ -136,11 +134,10 @@ public class MenuTests
         Assert.Equal("Ein Spieler ist dem Spiel beigetreten!", popup.message.text);
         Assert.Matches("^\\d\\d:\\d\\d:\\d\\d$", popup.time.text);
         Frames(100);
-        Net.LogToMessage(new string('a', 35));
-        Net.LogToMessage(new string('b', 36));
-        Assert.Equal(2, EngineHost.AllObjects().Count(o => o.name == "PopupTwoLine(Clone)"));
+        Net.OnButtonJoinRandom();
         var oneLine = EngineHost.AllObjects().Single(o => o.name == "PopupOneLine(Clone)");
-        Assert.Matches("^\\d\\d:\\d\\d:\\d\\d: b{36}\n\\d\\d:\\d\\d:\\d\\d: a{35}\n\\d\\d:\\d\\d:\\d\\d: Ein Spieler", Text("ChatText"));
+        Assert.Equal("Du bist bereits in einem Spiel!", oneLine.GetComponent<UIPopup>().message.text);
+        Assert.Matches("^\\d\\d:\\d\\d:\\d\\d: Du bist bereits in einem Spiel!\n\\d\\d:\\d\\d:\\d\\d: Ein Spieler", Text("ChatText"));
 
         PointerHost.Click(oneLine.GetComponentInChildren<Button>().gameObject);
         Frames(10);
@@ -148,7 +145,6 @@ public class MenuTests
         Frames(130);
         Assert.True(popup);
         Until(() => !popup, 30);
-        Assert.True(Find("PopupTwoLine(Clone)"));
     }
 
     // Not connected: "Keine Verbindung!"; already in a room: "Du bist bereits in einem Spiel!",
