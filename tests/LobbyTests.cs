@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Deathrun;
 using Deathrun.Data;
 using Deathrun.Network;
@@ -67,7 +68,7 @@ public class LobbyTests
 
     // Job 7: alone the lobby waits for players; with both on their pads (lit, "2/2") the countdown
     // runs, the room closes, the game starts with one runner and one builder, Level1 on both
-    // clients and build time.
+    // clients and build time, and the room stays closed to a third player.
     [Fact]
     public void ReadyPlayersStartTheGame()
     {
@@ -88,6 +89,8 @@ public class LobbyTests
         var roles = GameManager.Instance.allPlayers.Select(p => p.PlayerType).OrderBy(t => t);
         Assert.Equal(new[] { PlayerType.Runner, PlayerType.Builder }.OrderBy(t => t), roles);
         Until(() => PrintedStart("[text] TimerText: 0:"));
+        using var late = new RawClient();
+        Assert.False(late.Join(PhotonNetwork.CurrentRoom.Name));
         Assert.False(PrintedStart("[error]"));
     }
 
@@ -116,6 +119,31 @@ public class LobbyTests
         Until(() => Text("ReadyCount") == "2/2");
         Frames(1);
         Assert.Equal(2, Count("[text] LobbyStatus: Spiel startet in: 3"));
+    }
+
+    // A joiner's runner on its pad turned off by the builder's role from the master (a bare
+    // client) makes no exit: the room that the master closed stays closed to a third player.
+    [Fact]
+    public void RoleOnThePadKeepsTheRoomClosed()
+    {
+        using var master = new RawClient();
+        var code = NetworkManager.RandomString(5);
+        master.Create(code, false);
+        Start();
+        Do("click Private");
+        Frames(1);
+        Do("type Code " + code);
+        Do("click Join");
+        Until(() => Scene == "LobbyShip" && GameManager.Instance.activePlayer);
+        var me = GameManager.Instance.activePlayer;
+        WalkOntoPad();
+        Until(() => GameManager.Instance.GameState == GameState.AllReady);
+        master.Send(new JsonObject { ["op"] = "room", ["open"] = false });
+        Rpc(master, me.GetComponent<PhotonView>().ViewID, "SetRoleNetwork", (int) PlayerType.Builder);
+        Until(() => !me.runner.activeSelf);
+        Frames(5);
+        using var late = new RawClient();
+        Assert.False(late.Join(code));
     }
 
     // The colour slots: a claim refused because another player took the slot first is tried again

@@ -83,8 +83,9 @@ public class RunTests
     }
 
     // Job 14: the runner picks the MacGuffin up (it becomes the owner); holding Interact charges a
-    // throw (meter, trajectory, sound), releasing throws it; walked into again within 0.5 s it is
-    // not caught, later it is; carried into the goal zone, the runners win.
+    // throw (meter, trajectory, sound), releasing throws it and it comes to rest on the course;
+    // walked into again within 0.5 s it is not caught, later it is; carried into the goal zone,
+    // the runners win.
     [Fact]
     public void RunnerCarriesThrowsAndScores()
     {
@@ -111,6 +112,9 @@ public class RunTests
         Frames(50);
         Assert.False(MacGuffin.isCarried);
         Do("release <Keyboard>/w");
+        Frames(100);
+        Assert.Equal(Vector3.zero, MacGuffin.GetComponent<Rigidbody>().velocity);
+        Assert.Equal(0.15f, MacGuffin.transform.position.y, 2);
         Do("press <Keyboard>/s");
         Until(() => MacGuffin.isCarried);
         Do("release <Keyboard>/s");
@@ -211,8 +215,8 @@ public class RunTests
     }
 
     // The MacGuffin: dropped off the course it falls into the reset zone and is put back whole; a
-    // light throw does no damage, a hard one dents it, the next hard impact breaks it and the
-    // builders win.
+    // light throw does no damage, a hard one dents it, the second leaves it whole, the third breaks
+    // it and the builders win.
     [Fact]
     public void MacGuffinResetsDamagesAndBreaks()
     {
@@ -244,19 +248,28 @@ public class RunTests
         Assert.False(Printed("[audio] macGuffinHit"));
         Assert.True(model.Find("MacGuffinIntact").gameObject.activeSelf);
 
+        // Walks into the MacGuffin ahead and throws it with a full charge.
+        void HardThrow()
+        {
+            Do("press <Keyboard>/w");
+            Until(() => MacGuffin.isCarried);
+            Do("release <Keyboard>/w");
+            Do("press <Keyboard>/e");
+            Frames(500);
+            Do("release <Keyboard>/e");
+        }
+
         Do("press <Keyboard>/s");
         Frames(15);
         Do("release <Keyboard>/s");
-        Do("press <Keyboard>/w");
-        Until(() => MacGuffin.isCarried);
-        Do("release <Keyboard>/w");
-        Do("press <Keyboard>/e");
-        Frames(500);
-        Do("release <Keyboard>/e");
+        HardThrow();
         Until(() => Printed("[audio] macGuffinHit"));
         Assert.False(model.Find("MacGuffinBroken").gameObject.activeSelf);
         Assert.False(model.Find("MacGuffinIntact").gameObject.activeSelf);
+        HardThrow();
+        Until(() => Count("[audio] macGuffinHit") == 2);
         Assert.Equal(GameState.Running, State);
+        HardThrow();
         Until(() => State == GameState.BuilderWon);
         Assert.True(Printed("[audio] macGuffinBroken"));
         Assert.True(model.Find("MacGuffinBroken").gameObject.activeSelf);

@@ -70,7 +70,8 @@ namespace DG.Tweening
             return tween;
         }
 
-        // A tween whose target was destroyed is dropped without completing.
+        // A tween whose target was destroyed is dropped without completing; one whose update or
+        // callback throws is logged and dropped, as in DOTween's safe mode.
         private static void Update()
         {
             foreach (Tween tween in _tweens.ToArray())
@@ -78,11 +79,20 @@ namespace DG.Tweening
                 if (!(tween.Target is null) && !tween.Target)
                 {
                     _tweens.Remove(tween);
+                    continue;
                 }
-                else if (tween.Advance(Time.deltaTime))
+                try
+                {
+                    if (tween.Advance(Time.deltaTime))
+                    {
+                        _tweens.Remove(tween);
+                        tween.onComplete?.Invoke();
+                    }
+                }
+                catch (Exception ex)
                 {
                     _tweens.Remove(tween);
-                    tween.onComplete?.Invoke();
+                    Debug.LogException(ex);
                 }
             }
         }

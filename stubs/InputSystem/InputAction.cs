@@ -75,7 +75,7 @@ namespace UnityEngine.InputSystem
             _value = null;
             if (held)
             {
-                canceled?.Invoke(new CallbackContext(null));
+                Fire(canceled);
             }
         }
 
@@ -157,7 +157,14 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        private void Fire(Action<CallbackContext> handlers) => handlers?.Invoke(new CallbackContext(_value));
+        // Each callback runs on its own: one that throws is logged and the others still run.
+        private void Fire(Action<CallbackContext> handlers)
+        {
+            foreach (Action<CallbackContext> handler in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                Engine.Guard(() => handler(new CallbackContext(_value)));
+            }
+        }
 
         // A button counts as pressed from half way; values count when not zero.
         private bool Actuated(object value) =>
@@ -320,7 +327,7 @@ namespace UnityEngine.InputSystem
                 }
                 InputHost.Rebinding.Remove(this);
                 _action.Override(_bindingIndex, path);
-                _onComplete?.Invoke(this);
+                Engine.Guard(() => _onComplete?.Invoke(this));
             }
         }
     }

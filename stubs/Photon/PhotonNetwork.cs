@@ -230,7 +230,7 @@ namespace Photon.Pun
             foreach (var target in _targets.ToArray())
             {
                 if (target is T t)
-                    callback(t);
+                    Engine.Guard(() => callback(t));
             }
         }
 

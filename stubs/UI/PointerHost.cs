@@ -50,7 +50,7 @@ namespace UnityEngine.EventSystems
             {
                 List<IPointerClickHandler> handlers = Handlers<IPointerClickHandler>(t.gameObject);
                 if (handlers.Count == 0) continue;
-                foreach (IPointerClickHandler h in handlers) h.OnPointerClick(data);
+                foreach (IPointerClickHandler h in handlers) Engine.Guard(() => h.OnPointerClick(data));
                 return;
             }
         }
@@ -66,12 +66,12 @@ namespace UnityEngine.EventSystems
             foreach (GameObject o in old)
             {
                 if (now.Contains(o)) break;
-                foreach (IPointerExitHandler h in Handlers<IPointerExitHandler>(o)) h.OnPointerExit(data);
+                foreach (IPointerExitHandler h in Handlers<IPointerExitHandler>(o)) Engine.Guard(() => h.OnPointerExit(data));
             }
             foreach (GameObject o in now)
             {
                 if (old.Contains(o)) break;
-                foreach (IPointerEnterHandler h in Handlers<IPointerEnterHandler>(o)) h.OnPointerEnter(data);
+                foreach (IPointerEnterHandler h in Handlers<IPointerEnterHandler>(o)) Engine.Guard(() => h.OnPointerEnter(data));
             }
         }
 
@@ -86,7 +86,7 @@ namespace UnityEngine.EventSystems
         {
             if (!Reachable(field.gameObject) || !field.Usable) return;
             Focused = field;
-            field.text = text;
+            Engine.Guard(() => field.text = text);
         }
 
         public static void Set(GameObject go, string value)
@@ -95,9 +95,9 @@ namespace UnityEngine.EventSystems
             if (control is null) throw new ArgumentException("no slider, toggle or dropdown on " + go.name);
             if (!Reachable(go) || !control.Usable) return;
             Press(go);
-            if (control is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
-            else if (control is Toggle toggle) toggle.isOn = bool.Parse(value);
-            else ((TMP_Dropdown)control).value = int.Parse(value, CultureInfo.InvariantCulture);
+            if (control is Slider slider) Engine.Guard(() => slider.value = float.Parse(value, CultureInfo.InvariantCulture));
+            else if (control is Toggle toggle) Engine.Guard(() => toggle.isOn = bool.Parse(value));
+            else Engine.Guard(() => ((TMP_Dropdown)control).value = int.Parse(value, CultureInfo.InvariantCulture));
         }
     }
 }

@@ -131,6 +131,19 @@ namespace UnityEngine
             }
         }
 
+        // Runs a callback into the scripts as the engine does: an exception is logged and the frame goes on.
+        internal static void Guard(Action callback)
+        {
+            try
+            {
+                callback();
+            }
+            catch (Exception ex)
+            {
+                Debug.LogException(ex);
+            }
+        }
+
         private static bool Running(Component c) => !c.Destroyed && c.Owner.Live && c.EnabledSelf && c.Owner.activeInHierarchy;
 
         internal static void Wake(Component c)
@@ -297,7 +310,7 @@ namespace UnityEngine
             {
                 if (!go.Destroyed && go.activeInHierarchy) WakeObject(go);
             }
-            SceneManager.RaiseLoaded();
+            Guard(SceneManager.RaiseLoaded);
         }
 
         private static void Each(string message)

@@ -135,12 +135,12 @@ namespace UnityEngine
             if (_state != null)
             {
                 AnimatorStateInfo old = Info();
-                _state.Behaviours.ForEach(b => b.OnStateExit(this, old, 0));
+                _state.Behaviours.ForEach(b => Engine.Guard(() => b.OnStateExit(this, old, 0)));
             }
             _state = next;
             _time = 0;
             AnimatorStateInfo info = Info();
-            next.Behaviours.ForEach(b => b.OnStateEnter(this, info, 0));
+            next.Behaviours.ForEach(b => Engine.Guard(() => b.OnStateEnter(this, info, 0)));
         }
 
         // One frame: the state's clock runs, then the first transition whose condition holds is taken.
