@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Deathrun;
 using Deathrun.Data;
 using Deathrun.UI;
 using Photon.Pun;
@@ -8,6 +9,8 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // The editor's assets: blank placeholder art, the SceneCollection, the mixer, the prefabs and the
@@ -18,6 +21,7 @@ public static class Assets
     public static AudioMixer Mixer;
     public static GameObject NetworkPlayer;
     public static RuntimeAnimatorController RunnerController;
+    public static InputActionReference MouseLook;
 
     private static readonly Dictionary<string, AudioClip> Clips = new Dictionary<string, AudioClip>();
 
@@ -33,6 +37,10 @@ public static class Assets
             return scenes;
         });
         Mixer = new AudioMixer("Master", "Music", "SFX");
+        // The editor's reference to the look action: MouseLook of the one PlayerControls, which the
+        // input manager makes as the menu scene loads.
+        MouseLook = ScriptableObject.CreateInstance<InputActionReference>();
+        SceneManager.sceneLoaded += (scene, mode) => MouseLook.Set(GameManager.Instance.InputManager.PlayerControls.PlayerMovement.MouseLook);
         RunnerController = PlayerPrefab.Controller();
         NetworkPlayer = EngineHost.Asset(PlayerPrefab.Build);
         PhotonHost.RegisterPrefab(NetworkPlayer.name, NetworkPlayer);

@@ -92,11 +92,13 @@ public static class PlayerPrefab
         var runnerCam = Assets.Go("RunnerCam", root, 0, 3, -6).AddComponent<CinemachineFreeLook>();
         runnerCam.Priority = 0;
         runnerCam.Follow = runnerCam.LookAt = runner.transform;
+        runnerCam.gameObject.AddComponent<CinemachineInputProvider>().XYAxis = Assets.MouseLook;
 
         var spectator = Assets.Go("SpectatorCam", root);
         var spectatorCam = spectator.AddComponent<SpectatorCam>();
         spectatorCam.spectatorCam = spectator.AddComponent<CinemachineFreeLook>();
         spectatorCam.spectatorCam.Priority = 150;
+        spectator.AddComponent<CinemachineInputProvider>().XYAxis = Assets.MouseLook;
         spectator.SetActive(false);
 
         player.inputManager = inputs;

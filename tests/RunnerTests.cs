@@ -1,5 +1,4 @@
 using System;
-using Cinemachine;
 using Deathrun;
 using UnityEngine;
 using Xunit;
@@ -8,7 +7,7 @@ using static Level;
 
 public class RunnerTests
 {
-    // Job 13: WASD relative to the camera, sprint and sneak, wave with the happy face, the jetpack
+    // Job 13: the mouse turns the camera, WASD relative to it, sprint and sneak, wave with the happy face, the jetpack
     // draining fuel in the air and refilling on the ground with its bar, faster falling, the
     // animator values and the movement sound's pitch.
     [Fact]
@@ -23,9 +22,15 @@ public class RunnerTests
         var fuelUi = Find("Fuel").GetComponent<CanvasGroup>();
         var bar = (RectTransform) Find("FuelBar").transform;
 
-        // The camera orbits to look along +x: forward (W) is +x now, right (D) is -z.
-        GameManager.Instance.activePlayer.GetComponentInChildren<CinemachineFreeLook>().m_XAxis.Value = 90;
-        Frames(1);
+        // The mouse moves right for 15 frames and the camera orbits 90 degrees (300 a second) to
+        // look along +x: forward (W) is +x now, right (D) is -z.
+        for (var x = 970; x <= 1110; x += 10)
+        {
+            Do($"mouse {x} 540");
+            Frames(1);
+        }
+
+        Assert.InRange(Camera.main.transform.forward.x, 0.85f, 0.9f);
         Do("press <Keyboard>/w");
         Frames(20);
         Assert.True(body.velocity.x > 4 && Math.Abs(body.velocity.z) < 0.1f, "W: " + body.velocity);

@@ -1,5 +1,6 @@
-// Stand-in for Cinemachine's virtual cameras and brain (the main camera takes the live camera with the highest priority), written for this project's scripts.
+// Stand-in for Cinemachine's virtual cameras, brain (the main camera takes the live camera with the highest priority) and input provider, written for this project's scripts.
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace Cinemachine
 {
@@ -78,12 +79,20 @@ namespace Cinemachine
 
     public class CinemachineFreeLook : CinemachineVirtualCameraBase
     {
-        public AxisState m_XAxis;
+        // The X axis at the package's default speed: 300 degrees a second at full input.
+        public AxisState m_XAxis = new AxisState { m_MaxSpeed = 300 };
         public Vector3 Offset = new Vector3(0, 3, -6);
 
-        // Behind and above Follow: Offset turned by the orbit angle m_XAxis.Value (degrees around world up).
+        // Behind and above Follow: Offset turned by the orbit angle m_XAxis.Value (degrees around world up),
+        // which an input provider on this object drives at up to its maximum speed.
         internal override void UpdatePose()
         {
+            CinemachineInputProvider input = GetComponent<CinemachineInputProvider>();
+            if (input != null)
+            {
+                float speed = m_XAxis.m_MaxSpeed;
+                m_XAxis.Value += Mathf.Clamp(input.GetAxisValue(0) * speed, -speed, speed) * Time.deltaTime;
+            }
             if (Follow != null)
             {
                 transform.position = Follow.position + Quaternion.Euler(0, m_XAxis.Value, 0) * Offset;
@@ -96,5 +105,19 @@ namespace Cinemachine
     public struct AxisState
     {
         public float Value;
+        public float m_MaxSpeed;
+    }
+
+    // Reads the axes of a virtual camera on its object from an Input System action (X and Y of XYAxis);
+    // a disabled action reads zero.
+    public class CinemachineInputProvider : MonoBehaviour
+    {
+        public InputActionReference XYAxis;
+
+        public float GetAxisValue(int axis)
+        {
+            Vector2 value = XYAxis != null && XYAxis.action != null ? XYAxis.action.ReadValue<Vector2>() : Vector2.zero;
+            return axis == 0 ? value.x : value.y;
+        }
     }
 }

@@ -49,6 +49,9 @@ namespace UnityEngine.InputSystem
         public InputActionType type { get; }
         public bool enabled { get; private set; }
 
+        // The current value; zero while disabled.
+        public T ReadValue<T>() where T : struct => _value == null ? default : (T)_value;
+
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
