@@ -127,7 +127,7 @@ namespace Deathrun
 
             // Pickup needs the prize enabled, uncarried, and the carry point owned by the local
             // client.
-            if (isEnabled && carrier == null && newParent != null && newCarrier != null && newParentPhotonView.IsMine) {
+            if (isEnabled && carrier == null && !isCarried && newParent != null && newCarrier != null && newParentPhotonView.IsMine) {
                 // Ownership moves to the local player first so that this client simulates and
                 // syncs the carried prize.
                 photonView.TransferOwnership(PhotonNetwork.LocalPlayer);
@@ -453,6 +453,15 @@ namespace Deathrun
                 carrier = null;
                 newParent = null;
                 carrierPlayerManager = null;
+            }
+            else if (carrier == null)
+            {
+                // Ownership came here with nobody here carrying, e.g. its owner left: this client
+                // simulates the prize from now on.
+                foreach(Rigidbody rigidbody in rigidbodies) {
+                    rigidbody.isKinematic = false;
+                }
+                isCarried = false;
             }
         }
 

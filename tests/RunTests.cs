@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Deathrun;
 using Deathrun.Data;
 using Deathrun.MapGrid;
@@ -85,12 +86,32 @@ public class RunTests
     // Job 14: the runner picks the MacGuffin up (it becomes the owner); holding Interact charges a
     // throw (meter, trajectory, sound), releasing throws it and it comes to rest on the course;
     // walked into again within 0.5 s it is not caught, later it is; carried into the goal zone,
-    // the runners win.
+    // the runners win. Before that, while another runner carries it, walking into it takes
+    // nothing, and when that runner leaves the room carrying it, it falls on this client.
     [Fact]
     public void RunnerCarriesThrowsAndScores()
     {
-        Enter(false);
+        RawClient cyan = null;
+        Enter(false, () => cyan = Other("Cyan", -3));
         Run();
+        var view = MacGuffin.photonView.ViewID;
+        cyan.Send(new JsonObject { ["op"] = "ev", ["to"] = "others", ["k"] = "own", ["v"] = view, ["o"] = cyan.Actor });
+        var carried = new JsonArray("a", new JsonArray("f", 100f), new JsonArray("b", true), new JsonArray("v", 0, 1, 12), new JsonArray("q", 0, 0, 0, 1));
+        cyan.Send(new JsonObject { ["op"] = "ev", ["to"] = "others", ["k"] = "ser", ["s"] = new JsonArray(new JsonArray(view, carried)) });
+        Until(() => MacGuffin.isCarried);
+        Do("press <Keyboard>/w");
+        Until(() => Runner.position.z > 11);
+        Frames(10);
+        Do("release <Keyboard>/w");
+        Assert.False(MacGuffin.photonView.IsMine);
+        Do("press <Keyboard>/s");
+        Until(() => Runner.position.z < 8);
+        Do("release <Keyboard>/s");
+        cyan.Dispose();
+        Until(() => MacGuffin.photonView.IsMine);
+        Until(() => MacGuffin.transform.position.y < 0.2f);
+        Assert.False(MacGuffin.isCarried);
+
         Do("press <Keyboard>/w");
         Until(() => MacGuffin.isCarried);
         Do("release <Keyboard>/w");
