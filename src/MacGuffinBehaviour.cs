@@ -387,14 +387,16 @@ namespace Deathrun
                 }
             } else {
                 // At zero health every damage model is hidden and the broken model shown. Every
-                // client that reaches this branch calls BuilderWon.
+                // client that reaches this branch calls BuilderWon, unless the prize resets on death.
                 foreach(GameObject model in damageModels) {
                     model.SetActive(false);
                 }
                 if(brokenModel != null) {
                     brokenModel.SetActive(true);
                 }
-                GameManager.Instance.ChangeState(GameState.BuilderWon);
+                if (!resetOnDeath) {
+                    GameManager.Instance.ChangeState(GameState.BuilderWon);
+                }
             }
         }
 
@@ -478,13 +480,19 @@ namespace Deathrun
                 float newHealth = (float)stream.ReceiveNext();
                 isCarried = (bool)stream.ReceiveNext();
 
-                // Effects play only when the received health differs, so unchanged updates stay
-                // silent.
+                // Effects play only when the received health drops, as on the owner: a hit above
+                // zero, the break at zero. Unchanged updates and resets stay silent.
                 if(newHealth != currentHealth) {
+                    bool lost = newHealth < currentHealth;
                     currentHealth = newHealth;
                     AdjustDamageModel();
-                    macGuffinHit.Play();
-                    damageParticles.Play();
+                    if (lost && currentHealth > 0 && damageParticles) {
+                        macGuffinHit.Play();
+                        damageParticles.Play();
+                    } else if (lost && currentHealth <= 0 && breakParticles) {
+                        macGuffinBroken.Play();
+                        breakParticles.Play();
+                    }
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace Deathrun
                     Vector3 forward = cameraTransform.forward;
                     // Throw direction is the camera's flattened forward, tilted up by throwUpAngle
                     // around the camera's right axis and scaled by force.
-                    currentThrow = Quaternion.AngleAxis(throwUpAngle, -cameraTransform.right) * new Vector3(forward.x, 0f, forward.z) * currentThrowForce;
+                    currentThrow = Quaternion.AngleAxis(throwUpAngle, -cameraTransform.right) * new Vector3(forward.x, 0f, forward.z).normalized * currentThrowForce;
                 }
             } else {
                 currentThrowForce = -1f;
@@ -191,6 +191,9 @@ namespace Deathrun
             if (carriedObject != null && carriedObject.Drop(Vector3.zero)) {
                 carriedObject = null;
                 enablePickup = false;
+                if (carryEffect != null) {
+                    carryEffect.SetActive(false);
+                }
                 if (enablePickupCoroutine != null) {
                     StopCoroutine(enablePickupCoroutine);
                 }

@@ -59,6 +59,17 @@ public static class Level
         Do("release <Keyboard>/d");
     }
 
+    // Walks into the MacGuffin ahead and throws it with a long charge.
+    public static void HardThrow()
+    {
+        Do("press <Keyboard>/w");
+        Until(() => MacGuffin.isCarried);
+        Do("release <Keyboard>/w");
+        Do("press <Keyboard>/e");
+        Frames(450);
+        Do("release <Keyboard>/e");
+    }
+
     // A second runner as a bare client: joins, claims a colour, makes its networked player and
     // puts its runner on the lobby pad at x.
     public static RawClient Other(string colour, int x)

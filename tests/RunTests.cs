@@ -269,17 +269,6 @@ public class RunTests
         Assert.False(Printed("[audio] macGuffinHit"));
         Assert.True(model.Find("MacGuffinIntact").gameObject.activeSelf);
 
-        // Walks into the MacGuffin ahead and throws it with a full charge.
-        void HardThrow()
-        {
-            Do("press <Keyboard>/w");
-            Until(() => MacGuffin.isCarried);
-            Do("release <Keyboard>/w");
-            Do("press <Keyboard>/e");
-            Frames(500);
-            Do("release <Keyboard>/e");
-        }
-
         Do("press <Keyboard>/s");
         Frames(15);
         Do("release <Keyboard>/s");
@@ -295,5 +284,21 @@ public class RunTests
         Assert.True(Printed("[audio] macGuffinBroken"));
         Assert.True(model.Find("MacGuffinBroken").gameObject.activeSelf);
         Assert.False(model.Find("MacGuffinIntact").gameObject.activeSelf);
+    }
+
+    // A MacGuffin that resets on death: the breaking hit puts it back whole and the round goes on.
+    [Fact]
+    public void MacGuffinResetOnDeathKeepsTheRound()
+    {
+        Enter(false);
+        Run();
+        MacGuffin.SetField("resetOnDeath", true);
+        MacGuffin.SetField("useFixedDamage", true);
+        MacGuffin.SetField("damageFixed", 100f);
+        HardThrow();
+        Until(() => MacGuffin.transform.position == new Vector3(0, 0.15f, 12));
+        Frames(50);
+        Assert.Equal(GameState.Running, State);
+        Assert.True(MacGuffin.transform.Find("MacGuffinIntact").gameObject.activeSelf);
     }
 }
