@@ -149,7 +149,7 @@ namespace Deathrun
             // Per-call horizontal damping, then the horizontal speed is capped at movementSpeed
             // while vertical speed is left alone.
             playerRigidbody.velocity = Vector3.Scale(playerRigidbody.velocity,new Vector3(drag,1,drag));
-            Vector3 clampedVelocity = Vector3.ClampMagnitude(playerRigidbody.velocity, movementSpeed);
+            Vector3 clampedVelocity = Vector3.ClampMagnitude(new Vector3(playerRigidbody.velocity.x, 0, playerRigidbody.velocity.z), movementSpeed);
             playerRigidbody.velocity = new Vector3(clampedVelocity.x, playerRigidbody.velocity.y, clampedVelocity.z);
             currentVelocityX = playerRigidbody.velocity.x;
             currentVelocityY = playerRigidbody.velocity.y;

@@ -165,6 +165,7 @@ public class RunTests
             var face = Runner.GetComponent<Faces>().faceRenderer.materials[1];
             Do("press <Keyboard>/d");
             Until(() => Runner.position.y < -7);
+            Assert.True(Runner.GetComponent<Rigidbody>().velocity.x > 4, "falling: " + Runner.GetComponent<Rigidbody>().velocity);
             Do("press <Keyboard>/space");
             Until(() => Me.PlayerType == PlayerType.Spectator);
             Do("release <Keyboard>/space");
@@ -179,11 +180,19 @@ public class RunTests
             Press("<Keyboard>/tab");
             Assert.Equal("Spieler Cyan", Text("Watching"));
 
-            Rpc(cyan, cyan.Actor * 1000 + 1, "NetworkedPlayerDied");
+            // A runner's death on its own client: the death and its role, both sent by that client.
+            void Dies(RawClient other)
+            {
+                Rpc(other, other.Actor * 1000 + 1, "NetworkedPlayerDied");
+                Rpc(other, other.Actor * 1000 + 1, "SetRoleNetwork", (int)PlayerType.Spectator);
+            }
+
+            Dies(cyan);
             Until(() => Gm.allPlayers.Count(p => p.PlayerType == PlayerType.Runner) == 1);
             Assert.Equal(GameState.Running, State);
-            Rpc(green, green.Actor * 1000 + 1, "NetworkedPlayerDied");
+            Dies(green);
             Until(() => State == GameState.BuilderWon);
+            Assert.Null(cyan.Find("ev", m => (string)m["m"] == "SetRoleNetwork" && (int)m["v"] == cyan.Actor * 1000 + 1 && (int)m["a"][1][1] == (int)PlayerType.Spectator));
             Assert.Equal("FaceDead", face.mainTexture.name);
             Until(() => State == GameState.BuildTime);
             Frames(2);

@@ -126,13 +126,14 @@ namespace Deathrun.Network
         }
 
         /// <summary>
-        /// Death always turns the player into a spectator, on every client, through the SetRole
-        /// RPC.
+        /// Death always turns the player into a spectator: its owner sends the SetRole RPC to every
+        /// client.
         /// </summary>
         private void OnPlayerDead()
         {
             Debug.Log("AHHH: OnPlayerDied");
-            SetRole(PlayerType.Spectator);
+            if (_photonView.IsMine)
+                SetRole(PlayerType.Spectator);
         }
 
         [PunRPC]
