@@ -67,8 +67,9 @@ public class LobbyTests
     }
 
     // Job 7: alone the lobby waits for players; with both on their pads (lit, "2/2") the countdown
-    // runs, the room closes, the game starts with one runner and one builder, Level1 on both
-    // clients and build time, and the room stays closed to a third player.
+    // runs, the room closes, the game starts once (one teleport each) with one runner and one
+    // builder, Level1 on both clients and build time, also when the code is copied in the wait
+    // before it; the room stays closed to a third player.
     [Fact]
     public void ReadyPlayersStartTheGame()
     {
@@ -84,7 +85,9 @@ public class LobbyTests
         Assert.False(PhotonNetwork.CurrentRoom.IsOpen);
         Until(() => Printed("[text] LobbyStatus: Spiel startet in: 1"));
         Until(() => Printed("[text] LobbyStatus: Spiel wird gestartet"));
+        Do("click Copy");
         Until(() => Scene == "Level1" && GameManager.Instance.GameState == GameState.BuildTime);
+        Assert.Equal(2, Count("[audio] teleport"));
         Assert.Equal("Level1", (string)raw.Wait("level")["name"]);
         var roles = GameManager.Instance.allPlayers.Select(p => p.PlayerType).OrderBy(t => t);
         Assert.Equal(new[] { PlayerType.Runner, PlayerType.Builder }.OrderBy(t => t), roles);

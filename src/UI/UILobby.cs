@@ -24,6 +24,7 @@ namespace Deathrun.UI
         private bool timerDone;
         private bool _timerPlaying;
         private bool _allready;
+        private Coroutine _copyReset;
         public AudioSource timerSound;
 
         // Start is called before the first frame update
@@ -110,14 +111,15 @@ namespace Deathrun.UI
                                      GameManager.Instance.allPlayers.Count.ToString();
             }
 
-            // timerDone is set inside the RPC, so the master keeps calling TimeUp each frame until
-            // its own RPC arrives back.
+            // TimeUp sets timerDone, so the master sends the start once; the RPC sets it on the
+            // other clients.
             if (_timer <= 0 && !timerDone && PhotonNetwork.IsMasterClient)
                 TimeUp();
         }
 
         void TimeUp()
         {
+            timerDone = true;
             // AllViaServer delivers the RPC to the sender as well, in server order, so every
             // client starts the game together.
             this.GetComponent<PhotonView>().RPC("TimeUpNetwork", RpcTarget.AllViaServer);
@@ -137,10 +139,10 @@ namespace Deathrun.UI
         {
             GUIUtility.systemCopyBuffer = PhotonNetwork.CurrentRoom.Name;
             copyButtonText.text = "Kopiert";
-            // Cancels a pending label reset so repeated clicks restart the one-second window; this
-            // also stops any other coroutine on this component.
-            StopAllCoroutines();
-            StartCoroutine(ChangeBackToCopy());
+            // Cancels a pending label reset so repeated clicks restart the one-second window.
+            if (_copyReset != null)
+                StopCoroutine(_copyReset);
+            _copyReset = StartCoroutine(ChangeBackToCopy());
         }
 
         IEnumerator ChangeBackToCopy()
