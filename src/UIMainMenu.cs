@@ -99,6 +99,7 @@ namespace Deathrun
         private void OnDisable()
         {
             _gameManager.NetworkManager.connectionEstablished.RemoveListener(ConnectionEstablished);
+            _gameManager.NetworkManager.connectionTimedOut.RemoveListener(ConnectionTimedOut);
         }
 
         public void RetryConnection()

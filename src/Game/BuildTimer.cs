@@ -15,18 +15,26 @@ namespace Deathrun.Game
         // Start is called before the first frame update
         void Start()
         {
-            GameManager.Instance.onStateChanged.AddListener((oldState, newState) =>
-            {
-                if (oldState == GameState.RoundEnd && newState == GameState.BuildTime && PhotonNetwork.IsMasterClient) //round is ready to begin warmup
-                {
-                    GetComponent<PhotonView>().RPC("ResetRound", RpcTarget.All);
-                }
+            GameManager.Instance.onStateChanged.AddListener(OnStateChanged);
+        }
 
-                if (oldState == GameState.BuilderWon && newState == GameState.RoundEnd)
-                    builderWon = true;
-                if(oldState == GameState.RunnerWon && newState == GameState.RoundEnd)
-                    builderWon = false;
-            });
+        void OnStateChanged(GameState oldState, GameState newState)
+        {
+            if (oldState == GameState.RoundEnd && newState == GameState.BuildTime && PhotonNetwork.IsMasterClient) //round is ready to begin warmup
+            {
+                GetComponent<PhotonView>().RPC("ResetRound", RpcTarget.All);
+            }
+
+            if (oldState == GameState.BuilderWon && newState == GameState.RoundEnd)
+                builderWon = true;
+            if(oldState == GameState.RunnerWon && newState == GameState.RoundEnd)
+                builderWon = false;
+        }
+
+        // The manager outlives the level, so the listener goes with this timer.
+        private void OnDestroy()
+        {
+            GameManager.Instance.onStateChanged.RemoveListener(OnStateChanged);
         }
 
         // Update is called once per frame

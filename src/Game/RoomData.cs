@@ -51,24 +51,27 @@ namespace Deathrun.Game
     
         private void Start()
         {
-            GameManager.Instance.onStateChanged.AddListener((oldState, newState) =>
-            {
-                switch (newState)
-                {
-                    case GameState.BuilderWon:
-                        PointsBuilder++;
-                        break;
-                    case GameState.RunnerWon:
-                        PointsRunner++;
-                        break;
-                }
-            });
+            GameManager.Instance.onStateChanged.AddListener(OnStateChanged);
             PhotonNetwork.AddCallbackTarget(this);
+        }
+
+        private void OnStateChanged(GameState oldState, GameState newState)
+        {
+            switch (newState)
+            {
+                case GameState.BuilderWon:
+                    PointsBuilder++;
+                    break;
+                case GameState.RunnerWon:
+                    PointsRunner++;
+                    break;
+            }
         }
         
         private void OnDestroy()
         {
             onPointsUpdated.RemoveAllListeners();
+            GameManager.Instance.onStateChanged.RemoveListener(OnStateChanged);
         }
     }
 }

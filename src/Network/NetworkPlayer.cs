@@ -92,20 +92,25 @@ namespace Deathrun.Network
         // Start is called before the first frame update
         void Start()
         {
-            // Only the owner respawns, and only when moving from round end to build time. A
-            // builder is left as it is.
-            GameManager.Instance.onStateChanged.AddListener((oldState, newState) =>
+            GameManager.Instance.onStateChanged.AddListener(OnStateChanged);
+        }
+
+        // Only the owner respawns, and only when moving from round end to build time. A builder
+        // is left as it is.
+        private void OnStateChanged(GameState oldState, GameState newState)
+        {
+            if (oldState == GameState.RoundEnd && newState == GameState.BuildTime)
             {
-
-                if (oldState == GameState.RoundEnd && newState == GameState.BuildTime)
-                {
-                    if (_photonView.IsMine && !IsBuilder){
-                        Respawn();
-                    }
+                if (_photonView.IsMine && !IsBuilder){
+                    Respawn();
                 }
+            }
+        }
 
-            });
-            
+        // The manager outlives the player, so the listener goes with it.
+        private void OnDestroy()
+        {
+            GameManager.Instance.onStateChanged.RemoveListener(OnStateChanged);
         }
 
         private void OnDisable()
