@@ -16,6 +16,7 @@ namespace Deathrun.Game
         // Start is called before the first frame update
         void Start()
         {
+            _timer = waitTime;
             GameManager.Instance.onStateChanged.AddListener((oldState, newState) =>
             {
                 if (newState == GameState.AllReady)

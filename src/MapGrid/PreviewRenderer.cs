@@ -84,8 +84,8 @@ namespace Deathrun.MapGrid
                             {
                                 var renderer = (MeshRenderer) component;
                                 // The materials array is a copy, so it has to be assigned back for
-                                // the change to take effect.
-                                var mats = renderer.materials;
+                                // the change to take effect; read shared, so no material is copied.
+                                var mats = renderer.sharedMaterials;
                                 for (var i = 0; i < mats.Length; i++)
                                 {
                                     mats[i] = previewMat;
@@ -97,7 +97,7 @@ namespace Deathrun.MapGrid
                             if (component is SkinnedMeshRenderer)
                             {
                                 var renderer = (SkinnedMeshRenderer) component;
-                                var mats = renderer.materials;
+                                var mats = renderer.sharedMaterials;
                                 for (var i = 0; i < mats.Length; i++)
                                 {
                                     mats[i] = previewMat;
