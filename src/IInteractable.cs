@@ -1,0 +1,9 @@
+namespace Deathrun
+{
+    public interface IInteractable
+    {
+        bool IsInteractable { get; }
+
+        void Interact();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Deathrun
+{
+    public interface IKillable
+    {
+        bool IsAlive { set; get; }
+        void Kill();
+    }
+}
