@@ -284,7 +284,7 @@ namespace Deathrun
             if (photonView.IsMine) {
                 // Goal state is broadcast to all clients, the owner included, so every client
                 // changes game state.
-                photonView.RPC("TriggerGoalNetwork", RpcTarget.All, new object[0]);
+                photonView.RPC("TriggerGoalNetwork", RpcTarget.All);
                 return;
             }
         }

@@ -33,12 +33,7 @@ namespace Deathrun.Game
 
         private void UpdatePointsInRoom(int pointsBuilder, int pointsRunner)
         {
-            object[] tradeOffer = new object[]
-            {
-                pointsBuilder,
-                pointsRunner
-            };
-            GetComponent<PhotonView>().RPC("NetworkUpdatePoints", RpcTarget.All, tradeOffer);
+            GetComponent<PhotonView>().RPC("NetworkUpdatePoints", RpcTarget.All, pointsBuilder, pointsRunner);
         }
     
         [PunRPC]

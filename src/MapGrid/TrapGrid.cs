@@ -304,15 +304,8 @@ namespace Deathrun.MapGrid
             
             if (uiBuildingMenu.TrapPlaced(trapPrefab))
             {
-                object[] trapData = new object[]
-                {
-                    trapCollection.IndexOf(trapPrefab),
-                    x,
-                    y,
-                    _rotation
-                };
                 GameManager.Instance.AudioManager.SoundEffect("placeTrap");
-                GetComponent<PhotonView>().RPC("NetworkPlaceTrap", RpcTarget.All, trapData);
+                GetComponent<PhotonView>().RPC("NetworkPlaceTrap", RpcTarget.All, trapCollection.IndexOf(trapPrefab), x, y, _rotation);
             }
         } 
 
@@ -378,9 +371,8 @@ namespace Deathrun.MapGrid
             TrapTile tt = _trapTiles[x][y];
             if (uiBuildingMenu.TrapRemoved(tt.TrapObject.prefab))
             {
-                object[] data = new object[] {x, y};
                 GameManager.Instance.AudioManager.SoundEffect("removeTrap");
-                GetComponent<PhotonView>().RPC("NetworkRemoveTrap", RpcTarget.All, data);
+                GetComponent<PhotonView>().RPC("NetworkRemoveTrap", RpcTarget.All, x, y);
             }
         }
         
@@ -399,8 +391,7 @@ namespace Deathrun.MapGrid
         public void TriggerDynamicTrap(DynamicTrap dynamicTrap)
         {
             int index = dynamicTraps.IndexOf(dynamicTrap);
-            object[] data = new object[] {index};
-            GetComponent<PhotonView>().RPC("NetworkedTriggerDynamicTrap", RpcTarget.AllViaServer, data);
+            GetComponent<PhotonView>().RPC("NetworkedTriggerDynamicTrap", RpcTarget.AllViaServer, index);
         }
 
         [PunRPC]

@@ -82,7 +82,7 @@ namespace Deathrun.Network
 
             // Spawn points are handed out by join order, so the Nth player gets index N-1. Only
             // the owner does this, and SetSpawn ignores an index that is out of range.
-            if (!(bool) runnerTransform.GetComponent<PlayerManager>().spawnPoint && _photonView.IsMine)
+            if (!runnerTransform.GetComponent<PlayerManager>().spawnPoint && _photonView.IsMine)
             {
                 SetSpawn(PhotonNetwork.CurrentRoom.PlayerCount - 1);
             }
@@ -304,11 +304,7 @@ namespace Deathrun.Network
         /// </summary>
         public void SetRole(PlayerType newType)
         {
-            var args = new object[] {
-                newType
-            };
-
-            _photonView.RPC("SetRoleNetwork", RpcTarget.All, args);
+            _photonView.RPC("SetRoleNetwork", RpcTarget.All, newType);
             GameManager.Instance.InputManager.SetPlayerInputType(newType);
         }
 
@@ -322,11 +318,7 @@ namespace Deathrun.Network
         public void HideUFO(bool hide)
         {
             Debug.Log("UFO: hideUFO");
-            var args = new object[] {
-                hide
-            };
-
-            _photonView.RPC("HideUFONetwork", RpcTarget.All, args);
+            _photonView.RPC("HideUFONetwork", RpcTarget.All, hide);
         }
 
         [PunRPC]
