@@ -70,43 +70,43 @@ namespace Deathrun
 
                 if (trapTile1 != null && trapTile1.TrapObject && trapTile1.TrapObject.GetComponent<DynamicTrap>())
                 {
-                    DynamicTrap linkedTrapDown = trapTile1.TrapObject.GetComponent<DynamicTrap>();
+                    DynamicTrap linkedTrap = trapTile1.TrapObject.GetComponent<DynamicTrap>();
                     // Only traps with the same identifier join a group, so different trap types
                     // side by side stay separate.
                     if (trapTile1.TrapObject.identifier == trapInfo.identifier)
                     {
-                        linkedTrapDown._linkedTraps.Add(this);
-                        _linkedTraps.Add(linkedTrapDown);
+                        linkedTrap._linkedTraps.Add(this);
+                        _linkedTraps.Add(linkedTrap);
                     }
                 }
 
                 if (trapTile2 != null && trapTile2.TrapObject && trapTile2.TrapObject.GetComponent<DynamicTrap>())
                 {
-                    DynamicTrap linkedTrapDown = trapTile2.TrapObject.GetComponent<DynamicTrap>();
+                    DynamicTrap linkedTrap = trapTile2.TrapObject.GetComponent<DynamicTrap>();
                     if (trapTile2.TrapObject.identifier == trapInfo.identifier)
                     {
-                        linkedTrapDown._linkedTraps.Add(this);
-                        _linkedTraps.Add(linkedTrapDown);
+                        linkedTrap._linkedTraps.Add(this);
+                        _linkedTraps.Add(linkedTrap);
                     }
                 }
 
                 if (trapTile3 != null && trapTile3.TrapObject && trapTile3.TrapObject.GetComponent<DynamicTrap>())
                 {
-                    DynamicTrap linkedTrapDown = trapTile3.TrapObject.GetComponent<DynamicTrap>();
+                    DynamicTrap linkedTrap = trapTile3.TrapObject.GetComponent<DynamicTrap>();
                     if (trapTile3.TrapObject.identifier == trapInfo.identifier)
                     {
-                        linkedTrapDown._linkedTraps.Add(this);
-                        _linkedTraps.Add(linkedTrapDown);
+                        linkedTrap._linkedTraps.Add(this);
+                        _linkedTraps.Add(linkedTrap);
                     }
                 }
 
                 if (trapTile4 != null && trapTile4.TrapObject && trapTile4.TrapObject.GetComponent<DynamicTrap>())
                 {
-                    DynamicTrap linkedTrapDown = trapTile4.TrapObject.GetComponent<DynamicTrap>();
+                    DynamicTrap linkedTrap = trapTile4.TrapObject.GetComponent<DynamicTrap>();
                     if (trapTile4.TrapObject.identifier == trapInfo.identifier)
                     {
-                        linkedTrapDown._linkedTraps.Add(this);
-                        _linkedTraps.Add(linkedTrapDown);
+                        linkedTrap._linkedTraps.Add(this);
+                        _linkedTraps.Add(linkedTrap);
                     }
                 }
             }

@@ -31,8 +31,7 @@ namespace Deathrun
         /// </summary>
         public float GetMapPosition()
         {
-            float map1 = transform.localPosition.z;
-            return Mathf.Clamp01(map(map1, 0, 100, 0, 1));
+            return Mathf.Clamp01(map(transform.localPosition.z, 0, 100, 0, 1));
         }
 
         private void Awake()

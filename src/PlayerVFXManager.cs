@@ -38,11 +38,8 @@ namespace Deathrun
                 mainParticleSettings.startSpeed = startSpeed * 1.8f;
                 // Lerp clamps t to 0..1: rising at 4 or faster gives t=0 (start colour), falling
                 // gives t above 1 (full power colour); at velocity.y 2, t is 0.5.
-                Color color1 = Color.Lerp(startColor, fullPowerColor, 1 - rigBody.velocity.y / maxExpectedVelocity);
-                mainParticleSettings.startColor = color1;
-                
-                Color color2 = Color.Lerp(startColorParticles, particlePowerColor, 1 - rigBody.velocity.y / maxExpectedVelocity);
-                secondaryParticleSettings.startColor = color2;
+                mainParticleSettings.startColor = Color.Lerp(startColor, fullPowerColor, 1 - rigBody.velocity.y / maxExpectedVelocity);
+                secondaryParticleSettings.startColor = Color.Lerp(startColorParticles, particlePowerColor, 1 - rigBody.velocity.y / maxExpectedVelocity);
             }
             else
             {

@@ -69,25 +69,23 @@ namespace Deathrun
 
                     if (rnd < totalPropability)
                     {
-                        TrapCollection.Trap checker = trap;
-
-                        if (checker.value <= availableValue)
+                        if (trap.value <= availableValue)
                         {
-                            if (traps.ContainsKey(checker))
+                            if (traps.ContainsKey(trap))
                             {
-                                traps[checker]++;
+                                traps[trap]++;
                             }
                             else
                             {
-                                traps.Add(checker, 1);
+                                traps.Add(trap, 1);
                             }
 
-                            availableValue -= checker.value;
+                            availableValue -= trap.value;
                             break;
                         }
                         else
                         {
-                            availableTraps.Remove(checker);
+                            availableTraps.Remove(trap);
                             break;
                         }
                     }
