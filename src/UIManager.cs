@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Deathrun.Data;
 using Deathrun.Network;
 using Deathrun.UI;
@@ -26,13 +27,13 @@ namespace Deathrun
 
         public GameObject uiItemPrefab;
 
-        private System.Collections.Generic.List<TrapCollection.Trap> availableTraps;
-        private System.Collections.Generic.Dictionary<TrapCollection.Trap, int> traps;
+        private List<TrapCollection.Trap> availableTraps;
+        private Dictionary<TrapCollection.Trap, int> traps;
         
         private void Awake()
         {
             if (traps == null)
-                traps = new System.Collections.Generic.Dictionary<TrapCollection.Trap, int>();
+                traps = new Dictionary<TrapCollection.Trap, int>();
 
             
         }
@@ -46,7 +47,7 @@ namespace Deathrun
             availableValue = 110;
 
             availableTraps =
-                new System.Collections.Generic.List<TrapCollection.Trap>(trapCollection.trapList);
+                new List<TrapCollection.Trap>(trapCollection.trapList);
             traps.Clear();
 
             // Ends when the budget is used up or no affordable traps remain.

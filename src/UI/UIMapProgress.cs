@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DG.Tweening;
 using Deathrun.Network;
 using Deathrun.UI;
@@ -24,13 +25,13 @@ namespace Deathrun.UI
         private bool _ufoVisible = true;
 
 
-        private System.Collections.Generic.List<GameObject> _runnerSymbols;
+        private List<GameObject> _runnerSymbols;
 
         // Start is called before the first frame update
         private void Start()
         {
             _gameManager = GameManager.Instance;
-            _runnerSymbols = new System.Collections.Generic.List<GameObject>();
+            _runnerSymbols = new List<GameObject>();
             bcc = _gameManager.builderCam.GetComponent<BuilderCamController>();
             GenerateMap();
 

@@ -1,3 +1,4 @@
+using System.Collections;
 using DG.Tweening;
 using Deathrun.Data;
 using UnityEngine;
@@ -78,7 +79,7 @@ namespace Deathrun.UI
             fill.fillAmount = ratio;
         }
 
-        private System.Collections.IEnumerator FadeOutLater()
+        private IEnumerator FadeOutLater()
         {
             yield return new WaitForSeconds(0.5f);
             throwUI.DOFade(0, 0.2f);
