@@ -67,7 +67,7 @@ public class Teleporter : MonoBehaviour
         allReady = false;
         teleportMat.enabled = false;
         startValue = 5f;
-        teleportMat.material.SetVector("_rimPower", new Vector4(0,5,0,0));
+        teleportMat.material.SetVector("_rimPower", new Vector4(0,startValue,0,0));
     }
 
     void Update()

@@ -20,9 +20,8 @@ namespace Deathrun.UI
             _inputField = this.gameObject.GetComponent<TMP_InputField>();
             _inputField.onValueChanged.AddListener(delegate { CheckInput(_inputField); });
 
-            // Hardcodes the field limit to 5, independent of characterLimit; if characterLimit
-            // exceeds 5, the length check can never pass.
-            _inputField.characterLimit=5;
+            // The field takes no more characters than the code has.
+            _inputField.characterLimit = characterLimit;
 
             GameManager.Instance.InputManager.PlayerControls.GlobalControls.Enter.performed += ctx =>
             {
