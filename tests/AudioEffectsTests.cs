@@ -9,7 +9,7 @@ using static Level;
 
 public class AudioEffectsTests
 {
-    // Job 21: the menu's music plays its intro, then its loop; the lobby's plays its loop; a button
+    // The menu's music plays its intro, then its loop; the lobby's plays its loop; a button
     // plays its effect by name; the debug effect plays on the transition source; a fade turns the
     // music into another loop.
     [Fact]
@@ -69,7 +69,7 @@ public class AudioEffectsTests
         Assert.False(PrintedStart("[error]"));
     }
 
-    // Job 23: rotating props, the ragdoll's thruster, the trailer's face switch, paused particles,
+    // Rotating props, the ragdoll's thruster, the trailer's face switch, paused particles,
     // the lobby camera bound to the local runner, random floor tiles, the jetpack glow and the
     // water's splash (a trap clearing decoration: BuilderPlacesTurnsAndRemovesTraps).
     [Fact]

@@ -8,7 +8,7 @@ using static Level;
 
 public class BuildingTests
 {
-    // Job 8: the build timer shows m:ss and plays its sound at 3 s; the barricade holds the runner
+    // The build timer shows m:ss and plays its sound at 3 s; the barricade holds the runner
     // until the timer runs out, then the state is Running and the barricade is gone.
     [Fact]
     public void BuildTimerOpensTheCourse()
@@ -28,7 +28,7 @@ public class BuildingTests
         Assert.True(Runner.position.z > 7);
     }
 
-    // Job 9: the palette holds the rolled traps with name, "n/max" and marks (the roll itself:
+    // The palette holds the rolled traps with name, "n/max" and marks (the roll itself:
     // TrapRollKeepsBudgetAndWeights); hover, select, deselect; an item at 0 is disabled until one
     // of its traps is removed.
     [Fact]
@@ -79,7 +79,7 @@ public class BuildingTests
         Assert.Same(first.trapPrefab, grid.selectedTrapPrefab);
     }
 
-    // Job 10 and issue 8: preview and highlight on the tile under the mouse, the wheel turns it and
+    // Preview and highlight on the tile under the mouse, the wheel turns it and
     // the click places it turned the same way; select, deselect and delete a placed trap; abort;
     // neighbouring flames link; a trap placed over decoration clears it.
     [Fact]

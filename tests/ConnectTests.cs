@@ -3,7 +3,7 @@ using static Game;
 
 public class ConnectTests
 {
-    // Job 1: the menu connects and fades in; without a server the retry button shows, and a retry
+    // The menu connects and fades in; without a server the retry button shows, and a retry
     // after the server is up connects.
     [Fact]
     public void ConnectsOrOffersRetry()

@@ -33,7 +33,7 @@ public class LobbyTests
         return raw;
     }
 
-    // Job 6: the networked player is made once under the network manager at the first spawn point;
+    // The networked player is made once under the network manager at the first spawn point;
     // the creator seeds the colour slots and claims one; a joiner is announced and claims another;
     // when it leaves the master frees its slot and it drops out of the player list.
     [Fact]
@@ -66,7 +66,7 @@ public class LobbyTests
         Assert.False(PrintedStart("[error]"));
     }
 
-    // Job 7: alone the lobby waits for players; with both on their pads (lit, "2/2") the countdown
+    // Alone the lobby waits for players; with both on their pads (lit, "2/2") the countdown
     // runs, the room closes, the game starts once (one teleport each) with one runner and one
     // builder, Level1 on both clients and build time, also when the code is copied in the wait
     // before it; the room stays closed to a third player.
@@ -177,7 +177,7 @@ public class LobbyTests
         Assert.Equal(PlayerColor.ColorType.Cyan, GameManager.Instance.activePlayer.GetComponentInChildren<PlayerColor>().ActiveColor);
     }
 
-    // Job 22: leaving goes back to the Menu state with the managers reset, the menu scene once more
+    // Leaving goes back to the Menu state with the managers reset, the menu scene once more
     // without duplicate managers, connected again with the menu shown; outside a room leaving only
     // tells so.
     [Fact]

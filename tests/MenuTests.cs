@@ -25,7 +25,7 @@ public class MenuTests
         return raw;
     }
 
-    // Job 2: quick play joins a free visible room and follows its creator into the lobby.
+    // Quick play joins a free visible room and follows its creator into the lobby.
     [Fact]
     public void QuickPlayJoinsAFreeRoom()
     {
@@ -53,7 +53,7 @@ public class MenuTests
         Assert.True(PhotonNetwork.CurrentRoom.IsVisible);
     }
 
-    // Job 3: the switch shows one panel or the other; a private room is hidden and named by a code
+    // The switch shows one panel or the other; a private room is hidden and named by a code
     // that the lobby shows and copies ("Kopiert", back to "Kopieren" after 1 s).
     [Fact]
     public void PrivateRoomShowsAndCopiesItsCode()
@@ -91,7 +91,7 @@ public class MenuTests
         Assert.True(codes.Distinct().Count() > 290);
     }
 
-    // Job 4: the join button is interactable only at exactly 5 characters; an unknown code is
+    // The join button is interactable only at exactly 5 characters; an unknown code is
     // refused; Enter joins only from the focused field, with the code upper-cased.
     [Fact]
     public void JoinByCode()
@@ -120,7 +120,7 @@ public class MenuTests
         Assert.Equal(code, PhotonNetwork.CurrentRoom.Name);
     }
 
-    // Job 5: each message of the network manager becomes a popup (one line up to 35 characters,
+    // Each message of the network manager becomes a popup (one line up to 35 characters,
     // two beyond) with the time, gone on its close button or after 5 s, and a line on top of the
     // chat log.
     [Fact]

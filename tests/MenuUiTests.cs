@@ -11,7 +11,7 @@ using static Level;
 
 public class MenuUiTests
 {
-    // Job 18: the menu key opens the pause menu and closes it; the hamburger and exit only in the
+    // The menu key opens the pause menu and closes it; the hamburger and exit only in the
     // menu scene, leave in the lobby; the open menu freezes the runner until it closes; exit quits.
     [Fact]
     public void PauseMenuOpensClosesAndPausesTheRunner()
@@ -68,7 +68,7 @@ public class MenuUiTests
         Assert.False(PrintedStart("[error]"));
     }
 
-    // Job 19: the volume sliders set the mixer in decibels, quality and fullscreen apply; a
+    // The volume sliders set the mixer in decibels, quality and fullscreen apply; a
     // rebinding row shows its key, waits for input, and the next key pressed drives the action in
     // place of the old one.
     [Fact]
@@ -110,7 +110,7 @@ public class MenuUiTests
         Assert.True(runner.position.z > 0.3f);
     }
 
-    // Job 20: a free cursor in the menu and lobby, hidden and locked for the runner; the hover
+    // A free cursor in the menu and lobby, hidden and locked for the runner; the hover
     // image, slide and bold over an interactable button, a greyed button without them.
     [Fact]
     public void CursorAndButtonHover()

@@ -24,7 +24,7 @@ public class RoundTests
         return frames;
     }
 
-    // Job 16: the runners' win adds their point, "GESICHERT" with the score rolling and
+    // The runners' win adds their point, "GESICHERT" with the score rolling and
     // "runner:builder"; 3 s later RoundEnd, 1 s later build time with the runner at its spawn
     // point, the MacGuffin back, 25 s to build.
     [Fact]
@@ -86,7 +86,7 @@ public class RoundTests
         Assert.Equal(GameState.BuilderWon, State);
     }
 
-    // Job 17: the progress map shows one marker per runner in its colour, alive or dead, the
+    // The progress map shows one marker per runner in its colour, alive or dead, the
     // MacGuffin marker raised while carried and the UFO slider at the place that the builder's
     // copy streams once it has taken over the builder camera's view.
     [Fact]

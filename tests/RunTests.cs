@@ -12,7 +12,7 @@ using static Level;
 
 public class RunTests
 {
-    // Job 11: in the run the builder clicks a flame: it fires with its linked neighbour, the outline
+    // In the run the builder clicks a flame: it fires with its linked neighbour, the outline
     // shows the cooldown, and a click in the cooldown does nothing (killing: RemoteTrapsPushAndKill).
     [Fact]
     public void BuilderFiresLinkedTraps()
@@ -41,7 +41,7 @@ public class RunTests
         Until(() => Count("[audio] flame") == 4);
     }
 
-    // Job 12: A and D move the builder camera along the course and the UFO slider follows, and the
+    // A and D move the builder camera along the course and the UFO slider follows, and the
     // camera's place is streamed to the others' maps; the hide button hides the UFO for its active
     // time, then reloads.
     [Fact]
@@ -83,7 +83,7 @@ public class RunTests
         Assert.True(hide.interactable);
     }
 
-    // Job 14: the runner picks the MacGuffin up (it becomes the owner); holding Interact charges a
+    // The runner picks the MacGuffin up (it becomes the owner); holding Interact charges a
     // throw (meter, trajectory, sound), releasing throws it and it comes to rest on the course;
     // walked into again within 0.5 s it is not caught, later it is; carried into the goal zone,
     // the runners win. Before that, while another runner carries it, walking into it takes
@@ -144,7 +144,7 @@ public class RunTests
         Assert.InRange(MacGuffin.transform.position.z, 91, 93);
     }
 
-    // Job 15: the local runner falls into the water, the jetpack firing: dead face (kept through
+    // The local runner falls into the water, the jetpack firing: dead face (kept through
     // the fall until the next round's respawn), explosion, spectator; the dead panel names the
     // watched runner, the switch key cycles the living ones; when the other two die on their
     // clients, no runner is left and the builders win.

@@ -7,7 +7,7 @@ using static Level;
 
 public class RunnerTests
 {
-    // Job 13: the mouse turns the camera, WASD relative to it, sprint and sneak, wave with the happy face, the jetpack
+    // The mouse turns the camera, WASD relative to it, sprint and sneak, wave with the happy face, the jetpack
     // draining fuel in the air and refilling on the ground with its bar, faster falling, the
     // animator values and the movement sound's pitch.
     [Fact]
